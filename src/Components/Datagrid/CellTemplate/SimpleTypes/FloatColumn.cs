@@ -1,0 +1,14 @@
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace Pelravel.Web.Morema.Client.Components.Datagrid.CellTemplate.SimpleTypes;
+
+public class FloatColumn<TItem> : BaseColumn<TItem>
+{
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        __builder.OpenElement(0, "div");
+        // A null value renders as empty, and the number is formatted with the current culture.
+        __builder.AddContent(1, GetPropertyValue<float?>().ToString());
+        __builder.CloseElement();
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace Pelravel.Web.Morema.Client.Components.Tabs.MoremaTabs
+{
+    /// <summary>
+    /// Represents a tabbed interface component that supports multiple tabs and their associated content.
+    /// </summary>
+    public partial class MoremaTabs
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Pelravel.Web.Morema.Client;
+
+/// <summary>
+/// Contains the using directives for all the Razor files in the project.
+/// </summary>
+public class _Imports : ComponentBase
+{
+}
