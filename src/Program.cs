@@ -64,6 +64,8 @@ public static class Program
         // The host base address is the authorised URL and BaseAddress for the API client and is
         // also passed to the configuration and authentication setup below.
         string baseAddress = builder.HostEnvironment.BaseAddress;
+        // Plain client for the host's own files (regions, map media).
+        builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(baseAddress) });
 
         // Add Dynamic Configuration support using your dedicated U.A.I Dynamic Configuration API
         builder.AddDynamicConfiguration(baseAddress);

@@ -5,6 +5,6 @@ namespace Pelravel.Web.Morema.Client;
 /// <summary>
 /// Contains the using directives for all the Razor files in the project.
 /// </summary>
-public class _Imports : ComponentBase
+public partial class _Imports : ComponentBase
 {
 }

@@ -15,7 +15,7 @@ namespace Pelravel.Web.Morema.Client.Services;
 // AutoInterface - check obj/** for generated code
 [AutoInterface]
 public class FileService(
-    [FromKeyedServices("file-service")] HttpClient httpClient,
+    HttpClient httpClient,
     ILogger<FileService> logger)
     : IFileService
 {

@@ -9,9 +9,9 @@ namespace Pelravel.Web.Morema.Client.Services
         /// <summary>
         /// Takes the renderer directly, so call it once the map renderer exists.
         /// </summary>
-        Task AddFont(IRenderer mapRenderer);
+        Task AddFont(IMapRenderer mapRenderer);
         Task<IStyle> CreateAssetStyle();
-        Task<int> GetDefaultPinId();
+        Task<string> GetDefaultPinId();
         /// <summary>
         /// Both styles are built from a single feature, so call them once per pin.
         /// </summary>

@@ -29,7 +29,7 @@ namespace Pelravel.Web.Morema.Client.Services
         /// <summary>
         /// attachmentId is optional and may be null.
         /// </summary>
-        Task<TripViewModel> AddTripAttachments(TripViewModel trip, List<FileResource> newFileResources, Guid? attachmentId);
+        Task<TripViewModel> AddTripAttachments(TripViewModel trip, List<FileResource> newFileResources, Guid? attachmentId = null);
         Task<TripViewModel> RemoveTripAttachment(TripViewModel trip, Guid attachmentId);
     }
 }

@@ -4,6 +4,7 @@ using System.Net.Http.Json;
 using System.Threading.Tasks;
 using AutoInterfaceAttributes;
 using Mapsui.Rendering;
+using Mapsui.Rendering.Skia;
 using Mapsui.Styles;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -12,6 +13,7 @@ using Pelravel.Web.Morema.Client.Components.Map;
 using Pelravel.Web.Morema.Client.Consts;
 using Topten.RichTextKit;
 using Brush = Mapsui.Styles.Brush;
+using IStyle = Mapsui.Styles.IStyle;
 
 namespace Pelravel.Web.Morema.Client.Services;
 
@@ -23,7 +25,7 @@ public class MapService : IMapService
 {
     private HttpClient _httpClient;
     private NavigationManager _navigationManager;
-    private int DefaultPinId { get; set; }
+    private string? DefaultPinId { get; set; }
     private readonly Font generalFont;
     private readonly Font subFont;
 
@@ -52,7 +54,7 @@ public class MapService : IMapService
     /// Both font files must be registered before the cache is installed, since labels look up
     /// typefaces by the Font objects used in the styles below.
     /// </summary>
-    public async Task AddFont(IRenderer mapRenderer)
+    public async Task AddFont(IMapRenderer mapRenderer)
     {
         var labelCache = new CustomFontLabelCache();
         await using var stream =
@@ -67,17 +69,17 @@ public class MapService : IMapService
 
         labelCache.GetOrCreateTypeface(subFont, streamSubtitle);
 
-        mapRenderer.RenderCache.LabelCache = labelCache;
+        // 5.1's renderer keeps no label cache: labels find their typeface by font family.
 
         //wichtig für labels
         FontMapper.Default =
             new CustomFontMapper(labelCache);
         // The callout renderer is only added once, so calling this again keeps an existing
         // registration.
-        if (!mapRenderer.StyleRenderers.ContainsKey(typeof(CustomCalloutStyle)))
+        if (!mapRenderer.TryGetStyleRenderer(typeof(CustomCalloutStyle), out _))
         {
-            mapRenderer.StyleRenderers[typeof(CustomCalloutStyle)] =
-                new CustomCalloutRenderer();
+            MapRenderer.RegisterStyleRenderer(typeof(CustomCalloutStyle),
+                new CustomCalloutRenderer());
         }
     }
 
@@ -85,18 +87,15 @@ public class MapService : IMapService
     {
         // Relative offset of half the symbol height raises the pin so its tip, not its centre,
         // sits on the position.
-        var pinOffset = new Offset(0, 0.5, true);
+        var pinOffset = new RelativeOffset(0, 0.5);
 
-        var assetStyle = new SymbolStyle
+        var assetStyle = new ImageStyle
         {
-            SymbolOffset = pinOffset,
+            RelativeOffset = pinOffset,
             SymbolScale = 0.08,
             Opacity = 1,
-            SymbolType = SymbolType.Image,
             Enabled = true,
-            BlendModeColor = MapsuiColors.Dark.WithAlpha(255),
-            Fill = new Brush(MapsuiColors.Dark),
-            BitmapId = await GetDefaultPinId()
+            Image = new Image { Source = await GetDefaultPinId(), BlendModeColor = MapsuiColors.Dark.WithAlpha(255) }
         };
         return assetStyle;
     }
@@ -107,7 +106,6 @@ public class MapService : IMapService
         // content come from the feature fields named by TitleKey and ContentKey.
         var calloutStyle = new CustomCalloutStyle
         {
-            BitmapId = -1,
            
             BackgroundColor = MapsuiColors.Light,
             ContentFont = new()
@@ -130,7 +128,7 @@ public class MapService : IMapService
             TitleKey = "Name",
             MaxWidth = 400,
             Enabled = false,
-            SymbolOffset = new Offset(0, Mapsui.Styles.SymbolStyle.DefaultHeight * 1.72f, false),
+            Offset = new Offset(0, Mapsui.Styles.SymbolStyle.DefaultHeight * 1.72f),
             Type = CalloutType.Single,
             RectRadius = 10,
             ShadowWidth = 1
@@ -149,7 +147,7 @@ public class MapService : IMapService
             BackColor = new Brush(MapsuiColors.Light.WithAlpha(255)),
             HorizontalAlignment = LabelStyle.HorizontalAlignmentEnum.Center,
             VerticalAlignment = LabelStyle.VerticalAlignmentEnum.Bottom,
-            Offset = new Offset(0, -3.6, true),
+            RelativeOffset = new RelativeOffset(0, -3.6),
             BorderThickness = 1,
             Opacity = 1,
             BorderColor = MapsuiColors.Dim.WithAlpha(255),
@@ -160,16 +158,15 @@ public class MapService : IMapService
     }
 
     /// <summary>
-    /// The SVG is fetched and registered once; later calls reuse the id. Both 0 (unset) and -1
-    /// count as not loaded.
+    /// The SVG is fetched once and kept as an svg-content image source; later calls reuse it.
     /// </summary>
-    public async Task<int> GetDefaultPinId()
+    public async Task<string> GetDefaultPinId()
     {
-        if (DefaultPinId == -1 || DefaultPinId == 0)
+        if (DefaultPinId == null)
         {
             var uriPin = $"{_navigationManager.BaseUri}media/car-pin-hover.svg";
             var svg = await _httpClient.GetStringAsync(uriPin);
-            DefaultPinId = BitmapRegistry.Instance.Register(svg, key: "defaultpin");
+            DefaultPinId = $"svg-content://{svg}";
             return DefaultPinId;
         }
 

@@ -1,3 +1,4 @@
+using AutoInterfaceAttributes;
 using Microsoft.AspNetCore.Components;
 using Pelravel.Web.Morema.Client.Components.Outputs;
 using Pelravel.Web.Morema.Shared.Models;
@@ -21,14 +22,16 @@ namespace Pelravel.Web.Morema.Client.Components.Calendars
     /// <summary>
     /// Wraps a Syncfusion schedule showing items of type T in the given views with fixed field
     /// mappings.
+    /// Represents a calendar component with support for various views, event templates, localization, and customization.
     /// </summary>
+    [AutoInterface(Inheritance = [typeof(ComponentBase)])]
     public class MoremaCalendar<T> : ComponentBase
     {
         [Parameter]
         public List<CalendarView> Views { get; set; }
 
         [Parameter]
-        public DateTime SelectedDate { get; set; }
+        public DateTime SelectedDate { get; set; } = DateTime.Today;
 
         [Parameter]
         public List<T> DataSource { get; set; }
@@ -58,9 +61,10 @@ namespace Pelravel.Web.Morema.Client.Components.Calendars
                 ));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(12, "\n    ");
-                // The event settings are created through a type-inference helper so the generic
-                // item type T is passed on.
-                __Blazor.Pelravel.Web.Morema.Client.Components.Calendars.MoremaCalendar.TypeInference.CreateScheduleEventSettings_0(__builder2, 13, 14, DataSource, 15, (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                // The event settings are opened with T so the generic item type is passed on.
+                __builder2.OpenComponent<ScheduleEventSettings<T>>(13);
+                __builder2.AddComponentParameter(14, "DataSource", DataSource);
+                __builder2.AddAttribute(15, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<ScheduleField>(16);
                     __builder3.AddAttribute(17, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
@@ -96,11 +100,12 @@ namespace Pelravel.Web.Morema.Client.Components.Calendars
                     __builder3.CloseComponent();
                 }
                 ));
+                __builder2.CloseComponent();
                 __builder2.AddMarkupContent(37, "\n    ");
                 __builder2.OpenComponent<ScheduleViews>(38);
                 __builder2.AddAttribute(39, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
                 {
-                    // Views must be non-null; a null list throws here during render. The order of
+                    // The page passes the views (Booking gives every CalendarView); the order of
                     // the list sets the order of the views.
                     foreach (var view in Views)
                     {

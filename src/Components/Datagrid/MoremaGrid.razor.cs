@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
-using Pelravel.Web.Morema.Client.Components.Datagrid.DataAdaptor;
 using Pelravel.Web.Morema.Client.Components.Datagrid.GridColumnGenerator;
 using Pelravel.Web.Morema.Services.DynamicConfiguration;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Models;
@@ -234,7 +233,8 @@ public partial class MoremaGrid : ComponentBase, IDisposable
         {
             try
             {
-                var size = await JS.InvokeAsync<ContainerSize>(identifier: "getContainerSize", containerId);
+                // The reference lets the script call OnResize when the container changes size.
+                var size = await JS.InvokeAsync<ContainerSize>(identifier: "getContainerSize", containerId, callbackRef ??= DotNetObjectReference.Create(this));
                 result = FixContainerSize(size.Width, size.Height);
                 break;
             }

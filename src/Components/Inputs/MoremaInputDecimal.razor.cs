@@ -66,6 +66,8 @@ public class MoremaInputDecimal : ComponentBase
         if (firstRender)
         {
             await OnTextboxRendered.InvokeAsync();
+            // The parent may have set the value in that callback; render it into the box.
+            StateHasChanged();
         }
     }
 }

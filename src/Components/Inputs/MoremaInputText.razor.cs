@@ -67,6 +67,8 @@ public class MoremaInputText : ComponentBase
         if (firstRender)
         {
             await OnTextboxRendered.InvokeAsync();
+            // The parent may have set the value in that callback; render it into the box.
+            StateHasChanged();
         }
     }
 }

@@ -8,6 +8,7 @@ using Mapsui.Tiling.Layers;
 using Mapsui.Providers;
 using Mapsui.UI.Blazor;
 using Mapsui.Animations;
+using Mapsui.Manipulations;
 using Mapsui.Nts.Providers;
 using Mapsui.Rendering;
 using Mapsui.Styles;
@@ -43,6 +44,8 @@ namespace Pelravel.Web.Morema.Client.Components.Map
         private const int MaxZoom = 4;
         private const int MinZoom = 18;
         private const string LineLayername = "LineStringLayer";
+        private const string PointLayername = "PointLayer";
+        private const string PolygonLayername = "PolygonLayer";
 
         public MapControl MapControl { get; set; }
         [Inject] private ILogger<BaseMap> Logger { get; set; }
@@ -74,7 +77,7 @@ namespace Pelravel.Web.Morema.Client.Components.Map
             };
             layer.DataSource = boundaryFeatureCollection;
 
-            MapControl.Map.Layers.Add(new RasterizingTileLayer(layer, null));
+            MapControl.Map.Layers.Add(new RasterizingTileLayer(layer));
 
             // Features are fetched over the layer's full extent at ResolutionLevel, which needs at
             // least eleven resolutions; with none, resolution 0 is passed instead.
@@ -174,11 +177,12 @@ namespace Pelravel.Web.Morema.Client.Components.Map
                 coordY = MapControl.Map.Navigator.Viewport.CenterY;
             }
 
-            // Home is rebuilt on every base map change, capturing the centre chosen above and
-            // zooming to the resolution at ResolutionLevel over a 3 ms linear animation.
-            MapControl.Map.Home = (e) => e.CenterOnAndZoomTo(
+            // The start view (Mapsui 4's Home) is set once the viewport is first sized, to the
+            // centre chosen above at ResolutionLevel over a 3 ms linear animation; handlers added on
+            // later base map changes never run.
+            MapControl.Map.ViewportInitialized += (_, _) => MapControl.Map.Navigator.CenterOnAndZoomTo(
                                         SphericalMercator.FromLonLat(new MPoint(coordX, coordY)),
-                                        e.Resolutions[ResolutionLevel],
+                                        MapControl.Map.Navigator.Resolutions[ResolutionLevel],
                                         duration: 3,
                                         easing: Easing.Linear
                                         );
@@ -212,7 +216,10 @@ namespace Pelravel.Web.Morema.Client.Components.Map
                 // bounds are min then max.
                 MapControl.Map.Navigator.OverrideZoomBounds = new MMinMax(MapControl.Map.Navigator.Resolutions[MinZoom], MapControl.Map.Navigator.Resolutions[MaxZoom]);
                 MapControl.Map.Info += MapOnInfo;
-                await MapService.AddFont(MapControl.Renderer);
+                // SkiaSharp has no native library in the browser here, so the fonts and the callout
+                // renderer cannot load there; the map is drawn without them.
+                try { await MapService.AddFont(MapControl.Renderer); }
+                catch (Exception ex) { Logger.LogWarning(ex, "Map fonts not loaded: {Exception}", ex.Message); }
                 await OnRendered.InvokeAsync();
             }
         }
@@ -229,9 +236,10 @@ namespace Pelravel.Web.Morema.Client.Components.Map
         private async void MapOnInfo(object? sender, MapInfoEventArgs? e)
         {
             Logger.LogInformation("Marker click start");
-            if (e?.MapInfo != null && e.MapInfo?.Feature != null)
+            var mapInfo = e?.GetMapInfo(e.Map.Layers.Where(x => x is CustomPointLayer { IsMapInfoLayer: true }));
+            if (mapInfo != null && mapInfo?.Feature != null)
             {
-                var feature = (CustomPointFeature)e.MapInfo.Feature;
+                var feature = (CustomPointFeature)mapInfo.Feature;
                 var res = feature.ResourcePositionResponse;
                 Logger.LogInformation("Marker popup invoked");
                 await OnMarkerClick.InvokeAsync(res);
@@ -247,7 +255,7 @@ namespace Pelravel.Web.Morema.Client.Components.Map
                 // Halving the resolution doubles the scale, zooming one step in around the clicked
                 // pixel over 500 ms.
                 var zoomResolution = MapControl.Map.Navigator.Viewport.Resolution * 0.5;
-                MapControl.Map.Navigator.ZoomTo(zoomResolution, new MPoint(e.OffsetX, e.OffsetY), 500, Easing.CubicOut);
+                MapControl.Map.Navigator.ZoomTo(zoomResolution, new ScreenPosition(e.OffsetX, e.OffsetY), 500, Easing.CubicOut);
             }
         }
 
@@ -309,6 +317,74 @@ namespace Pelravel.Web.Morema.Client.Components.Map
                 Logger.LogError(ex, "Couldn't draw line, due to following: {Exception}", ex.Message);
             }
         }
+
+        public void AddPointLayer(List<MPoint> points, bool overwriteExistingLayer = false) {
+            try {
+                MemoryLayer l;
+                // Same as AddLineStringLayer: a new layer when asked to overwrite or when none
+                // exists, otherwise the points are appended to it.
+                if ((overwriteExistingLayer || (MapControl.Map.Layers.FindLayer(PointLayername).ToList().Count == 0))) {
+                    MapControl.Map.Layers.Remove(x => x.Name == PointLayername);
+                    var memoryLayer = new MemoryLayer {
+                        // Each point is given as lon/lat and projected to spherical mercator.
+                        Features = points.Select(x => new PointFeature(SphericalMercator.FromLonLat(x))).ToList(),
+                        Name = PointLayername,
+                        Style = new SymbolStyle {
+                            Fill = new Mapsui.Styles.Brush(Color.OrangeRed),
+                            Outline = new Mapsui.Styles.Pen(Color.White, 2),
+                            SymbolScale = 0.5
+                        }
+                    };
+                    MapControl.Map.Layers.Add(memoryLayer);
+                    l = memoryLayer;
+                }
+                else {
+                    l = (MemoryLayer)MapControl.Map.Layers.FindLayer(PointLayername).First();
+                    l.Features = l.Features.Concat(points.Select(x => new PointFeature(SphericalMercator.FromLonLat(x)))).ToList();
+                }
+
+                CenterMapOnLayer(l);
+            }
+            catch (Exception ex) {
+                Logger.LogError(ex, "Couldn't draw points, due to following: {Exception}", ex.Message);
+            }
+        }
+
+        public void AddPolygonLayer(List<List<MPoint>> polygonRings, bool overwriteExistingLayer = false) {
+            try {
+                MemoryLayer l;
+                if ((overwriteExistingLayer || (MapControl.Map.Layers.FindLayer(PolygonLayername).ToList().Count == 0))) {
+                    MapControl.Map.Layers.Remove(x => x.Name == PolygonLayername);
+                    var memoryLayer = new MemoryLayer {
+                        // Each ring becomes its own polygon; a ring that is not closed ends in the
+                        // catch below.
+                        Features = polygonRings.Select(ToPolygonFeature).ToList(),
+                        Name = PolygonLayername,
+                        Style = new VectorStyle {
+                            Fill = new Mapsui.Styles.Brush(new Color(255, 69, 0, 64)),
+                            Outline = new Mapsui.Styles.Pen(Color.OrangeRed, 2),
+                            Line = null
+                        }
+                    };
+                    MapControl.Map.Layers.Add(memoryLayer);
+                    l = memoryLayer;
+                }
+                else {
+                    l = (MemoryLayer)MapControl.Map.Layers.FindLayer(PolygonLayername).First();
+                    l.Features = l.Features.Concat(polygonRings.Select(ToPolygonFeature)).ToList();
+                }
+
+                CenterMapOnLayer(l);
+            }
+            catch (Exception ex) {
+                Logger.LogError(ex, "Couldn't draw polygon, due to following: {Exception}", ex.Message);
+            }
+        }
+
+        private static IFeature ToPolygonFeature(List<MPoint> ring) =>
+            new Mapsui.Nts.GeometryFeature {
+                Geometry = new Polygon(new LinearRing(ring.Select(x => new Coordinate(SphericalMercator.FromLonLat(x).X, SphericalMercator.FromLonLat(x).Y)).ToArray()))
+            };
 
         private void CenterMapOnLayer(ILayer layer) {
             // Moves the layer to the top of the draw order before centring on its extent.

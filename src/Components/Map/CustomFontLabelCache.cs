@@ -8,12 +8,12 @@ namespace Pelravel.Web.Morema.Client.Components.Map;
 /// Label cache that also caches typefaces, so the two bundled web fonts are fetched once and then
 /// reused by label rendering and by the rich text font mapper.
 /// </summary>
-public class CustomFontLabelCache : ILabelCache
+public class CustomFontLabelCache
 {
     private readonly Dictionary<Font, object> _cacheTypeface = new Dictionary<Font, object>();
-    private readonly Dictionary<(string Text, Font Font, Brush BackColor, Color ForeColor, float Opacity), IBitmapInfo> _labelCache = new Dictionary<(string Text, Font Font, Brush BackColor, Color ForeColor, float Opacity), IBitmapInfo>();
+    private readonly Dictionary<(string Text, Font Font, Brush BackColor, Color ForeColor, float Opacity), IDrawableImage> _labelCache = new Dictionary<(string Text, Font Font, Brush BackColor, Color ForeColor, float Opacity), IDrawableImage>();
 
-    public T GetOrCreateLabel<T>(string text, LabelStyle style, float layerOpacity, Func<LabelStyle, string, float, ILabelCache, T> createLabelAsBitmap) where T : IBitmapInfo
+    public T GetOrCreateLabel<T>(string text, LabelStyle style, float layerOpacity, Func<LabelStyle, string, float, CustomFontLabelCache, T> createLabelAsBitmap) where T : IDrawableImage
     {
         // Every field in the key changes the rendered bitmap, so a change to any one of them gives
         // a new cache entry rather than a stale label.
@@ -24,7 +24,7 @@ public class CustomFontLabelCache : ILabelCache
             _labelCache[key] = labelInfo;
         }
 
-        // The cached value is stored as IBitmapInfo, so the cast assumes callers always ask with
+        // The cached value is stored as IDrawableImage, so the cast assumes callers always ask with
         // the same T that created it.
         return (T)labelInfo;
     }

@@ -1,4 +1,5 @@
 using Mapsui.Layers;
+using Mapsui.Projections;
 using Mapsui.Styles;
 using Pelravel.Web.Morema.Shared.Models;
 
@@ -10,6 +11,15 @@ namespace Pelravel.Web.Morema.Client.Components.Map
     /// </summary>
     public class CustomPointFeature : PointFeature
     {
+        /// <summary>
+        /// The position is lon/lat and is projected to spherical mercator.
+        /// </summary>
+        public CustomPointFeature(ResourcePositionResponse resourcePositionResponse)
+            : base(SphericalMercator.FromLonLat(resourcePositionResponse.Position.X, resourcePositionResponse.Position.Y))
+        {
+            ResourcePositionResponse = resourcePositionResponse;
+        }
+
         public ResourcePositionResponse ResourcePositionResponse { get; set; }
     }
 }

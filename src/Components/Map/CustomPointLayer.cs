@@ -8,7 +8,7 @@ using Mapsui.Layers;
 using Mapsui.Nts;
 using Mapsui.Styles;
 using Mapsui.Utilities;
-using Mapsui.Widgets;
+using Mapsui.Widgets.ButtonWidgets;
 using Pelravel.Web.Morema.Client.Services;
 using Pelravel.Web.Morema.Shared.Models;
 
@@ -44,7 +44,8 @@ public class CustomPointLayer : ILayer, IAnimatable, INotifyPropertyChanged, IDi
     public List<Func<bool>> Animations { get; } = [];
 
     
-    public Hyperlink Attribution { get; set; } = new Hyperlink();
+    public HyperlinkWidget Attribution { get; set; } = new HyperlinkWidget();
+    public string? CustomLayerRendererName { get; set; }
     public virtual bool Busy
     {
         get => _busy;
@@ -177,7 +178,7 @@ public class CustomPointLayer : ILayer, IAnimatable, INotifyPropertyChanged, IDi
         Id = NextId();
     }
 
-    Hyperlink ILayer.Attribution => Attribution;
+    HyperlinkWidget ILayer.Attribution => Attribution;
 
     public CustomPointLayer(string name, IMapService mapService) : this(mapService)
     {
@@ -200,7 +201,7 @@ public class CustomPointLayer : ILayer, IAnimatable, INotifyPropertyChanged, IDi
 
     public void DataHasChanged()
     {
-        DataChanged?.Invoke(this, new DataChangedEventArgs());
+        DataChanged?.Invoke(this, new DataChangedEventArgs(Name));
     }
 
     public event DataChangedEventHandler? DataChanged;

@@ -91,6 +91,7 @@ public class MoremaMap : ComponentBase
         switch (LayerType)
         {
             case LayerType.Line:
+            case LayerType.Route:
                 var formatDataSourceForLines = FormatDataSourceForLines(DataSource);
                 Map.AddLineStringLayer(formatDataSourceForLines, OverwriteExistingLayer);
                 break;

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
-using Pelravel.Web.Morema.Client.Components.Filters;
 using Pelravel.Web.Morema.Client.Services;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Models;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Services.Settings;

@@ -1,3 +1,4 @@
+using AutoInterfaceAttributes;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Pelravel.Web.Morema.Client.Services;
@@ -8,7 +9,9 @@ namespace Pelravel.Web.Morema.Client.Components.Tabs;
 
 /// <summary>
 /// Represents a custom tab container component for Morema application.
+/// Represents a tabbed interface component that supports multiple tabs and their associated content.
 /// </summary>
+[AutoInterface(Inheritance = [typeof(ComponentBase)])]
 public class MoremaTabs : ComponentBase
 {
     /// <summary>
@@ -127,6 +130,8 @@ public class MoremaTabs : ComponentBase
     public void AddTabItem(MoremaTabItem item)
     {
         TabItems.Add(item);
+        // Items register while the container's children render, so the strip renders again.
+        StateHasChanged();
     }
 
     /// <summary>

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
 using Pelravel.Services.MoremaWebApi.Client.Models;
 using NetTopologySuite.Geometries;
 using Syncfusion.Blazor;
@@ -21,9 +22,9 @@ using TripType = Pelravel.Web.Morema.Shared.Models.TripType;
 /// Grid data adaptor that loads one resource's trips page by page from the query endpoint and maps
 /// each dynamic record to a TripViewModel.
 /// </summary>
-public class TripLogQueryDataAdaptor : GenericQueryDataAdaptor
+public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClient httpClient) : GenericQueryDataAdaptor(httpClient, "triplog")
 {
-    private HttpClient _httpClient;
+    private HttpClient _httpClient = httpClient;
 
     public override async Task<object?> ReadAsync(DataManagerRequest dataManagerRequest, string? additionalParam = null)
     {

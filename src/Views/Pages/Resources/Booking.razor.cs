@@ -33,6 +33,7 @@ public class Booking : ComponentBase
         builder.OpenComponent<MoremaCalendar<object>>(3);
         // The calendar is given a fixed two-item list rather than loaded bookings.
         builder.AddComponentParameter(4, "DataSource", new List<object> { "hello", "hi" });
+        builder.AddComponentParameter(5, "Views", Enum.GetValues<CalendarView>().ToList());
         builder.CloseComponent();
     }
 }

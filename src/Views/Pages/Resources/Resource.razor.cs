@@ -75,7 +75,7 @@ public class Resource : ComponentBase
 
     private MoremaGrid TriplogGrid { get; set; } = default!;
     
-    private List<ResourceTabResponse> _resourceTabs = default!;
+    private List<ResourceTabResponse> _resourceTabs = [];
 
     protected override async Task OnInitializedAsync()
     {
@@ -92,9 +92,8 @@ public class Resource : ComponentBase
             .Select((month, index) => new KeyValuePair<string, int>(month, index + 1))
             .ToList();
         
-        // Preselects the current UTC month; if no entry matches, Find returns a default pair with
-        // a null name and value 0.
-        SelectedMonth = _monthsInAYear.Find(x => x.Value == DateTime.UtcNow.Month);
+        // Preselects the current UTC month and loads its range for the grid.
+        LoadTrips(_monthsInAYear.Find(x => x.Value == DateTime.UtcNow.Month));
 
         var category = await ResourceService.GetResourceModelCategory(ResourceId);
         // Only the vehicle category enables the trip log tab; the match ignores case, so "Vehicle"
@@ -249,8 +248,8 @@ public class Resource : ComponentBase
         builder.AddAttribute(10, "class", "pb-1 d-flex flex-row filter-container");
         builder.OpenElement(11, "div");
         builder.OpenComponent<MoremaDropdown<int>>(12);
-        // The grid below reads StartUtc and EndUtc, which stay at their default value until a
-        // month is picked through the dropdown callback.
+        // The grid below reads StartUtc and EndUtc, set for the preselected month and again for
+        // each month picked through the dropdown callback.
         builder.AddComponentParameter(13, "InitialValue", (KeyValuePair<string, int>?)SelectedMonth);
         builder.AddComponentParameter(14, "OnValueChangedCallback", EventCallback.Factory.Create<KeyValuePair<string, int>>(this, LoadTrips));
         builder.AddComponentParameter(15, "DataSource", _monthsInAYear);

@@ -1,0 +1,11 @@
+namespace Pelravel.Web.Morema.Shared.Models;
+
+/// <summary>
+/// Text styles of MoremaText.
+/// </summary>
+public enum TextType
+{
+    Default,
+    Bold,
+    Italic
+}
