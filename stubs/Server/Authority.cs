@@ -4,6 +4,7 @@
 // at start, which the other stand-in APIs check.
 using System.Buffers.Text;
 using System.Collections.Concurrent;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -20,6 +21,7 @@ public static class Authority
     private static readonly byte[] Key = RandomNumberGenerator.GetBytes(32);
     private static readonly ConcurrentDictionary<string, Grant> Codes = new(), RefreshTokens = new();
     private static readonly string[] OidcScopes = ["openid", "profile", "offline_access", "email"];
+    private const string SignedOut = "signed-out";
 
     private record Grant(string RedirectUri, string Challenge, string? Nonce, string Scope);
 
@@ -62,6 +64,8 @@ public static class Authority
         // The tokens are signed with a secret, so there is no public key to publish.
         group.MapGet("discovery/v2.0/keys", () => Results.Json(new { keys = Array.Empty<object>() }));
 
+        // Signs the test user in at once, unless the user signed out in this browser: then a page
+        // asks first, as a sign-in page would (and a silent request, prompt=none, is refused).
         group.MapGet("oauth2/v2.0/authorize", (HttpRequest r) =>
         {
             var q = r.Query;
@@ -69,8 +73,16 @@ public static class Authority
             if (q["client_id"] != clientId || !Uri.TryCreate(redirect, UriKind.Absolute, out _))
                 return Results.BadRequest(new { error = "invalid_request", error_description = "Unknown client_id or no redirect_uri." });
 
+            var signedOut = r.Cookies.ContainsKey(SignedOut) && q["confirm"] != "1";
+            if (signedOut && q["prompt"] != "none")
+                return Results.Content($"""<!DOCTYPE html><title>Sign in</title><p>You are signed out.</p><a id="sign-in" href="{WebUtility.HtmlEncode(r.Path + r.QueryString + "&confirm=1")}">Sign in as {WebUtility.HtmlEncode(user["name"]?.ToString())}</a>""", "text/html");
+            if (q["confirm"] == "1")
+                r.HttpContext.Response.Cookies.Delete(SignedOut, new CookieOptions { Path = Path });
+
             string answer;
-            if (q["response_type"] != "code" || q["code_challenge_method"] != "S256" || challenge.Length == 0)
+            if (signedOut)
+                answer = "error=login_required&error_description=" + Uri.EscapeDataString("The user is signed out.");
+            else if (q["response_type"] != "code" || q["code_challenge_method"] != "S256" || challenge.Length == 0)
                 answer = "error=invalid_request&error_description=" + Uri.EscapeDataString("response_type=code with an S256 code_challenge is required.");
             else
             {
@@ -99,7 +111,7 @@ public static class Authority
 
             // Like Entra ID, the access token holds the resource scopes asked for, not the OpenID ones.
             var scope = f["scope"].ToString() is { Length: > 0 } asked ? asked : grant!.Scope;
-            var granted = string.Join(' ', scope.Split(' ', StringSplitOptions.RemoveEmptyEntries).Except(OidcScopes));
+            var granted = string.Join(' ', scope.Split(' ', StringSplitOptions.RemoveEmptyEntries).Except(OidcScopes)) is { Length: > 0 } resources ? resources : scope;
             var refreshToken = Encode(RandomNumberGenerator.GetBytes(32));
             RefreshTokens[refreshToken] = grant! with { Nonce = null };
 
@@ -108,12 +120,12 @@ public static class Authority
             var idToken = new Dictionary<string, object?>(claims) { ["aud"] = clientId };
             if (grant!.Nonce is not null)
                 idToken["nonce"] = grant.Nonce;
-            var accessToken = new Dictionary<string, object?>(claims) { ["azp"] = clientId, ["scp"] = granted.Length > 0 ? granted : scope };
+            var accessToken = new Dictionary<string, object?>(claims) { ["azp"] = clientId, ["scp"] = granted };
 
             return Results.Json(new
             {
                 token_type = "Bearer",
-                scope = granted.Length > 0 ? granted : scope,
+                scope = granted,
                 expires_in = 3600,
                 ext_expires_in = 3600,
                 access_token = Sign(accessToken),
@@ -123,12 +135,15 @@ public static class Authority
             });
         });
 
-        // Back to the address MSAL.js gives, with its state, as Entra ID does.
-        group.MapGet("oauth2/v2.0/logout", (string? post_logout_redirect_uri, string? state) =>
-            post_logout_redirect_uri is null
+        // Ends the browser's session and goes back to the address MSAL.js gives, with its state.
+        group.MapGet("oauth2/v2.0/logout", (HttpResponse response, string? post_logout_redirect_uri, string? state) =>
+        {
+            response.Cookies.Append(SignedOut, "1", new CookieOptions { Path = Path, Secure = true, HttpOnly = true });
+            return post_logout_redirect_uri is null
                 ? Results.Text("Signed out.")
                 : Results.Redirect(state is null ? post_logout_redirect_uri
-                    : $"{post_logout_redirect_uri}{(post_logout_redirect_uri.Contains('?') ? '&' : '?')}state={Uri.EscapeDataString(state)}"));
+                    : $"{post_logout_redirect_uri}{(post_logout_redirect_uri.Contains('?') ? '&' : '?')}state={Uri.EscapeDataString(state)}");
+        });
     }
 
     /// <summary>

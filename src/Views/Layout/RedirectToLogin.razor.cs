@@ -11,7 +11,9 @@ public class RedirectToLogin : ComponentBase
     protected override void OnInitialized()
     {
         // NotifyToLogin sends the browser to the given login path, carrying the current page as
-        // the place to return to.
-        Navigation.NavigateToLogin("authentication/login");
+        // the place to return to. The layouts also render during the authentication pages'
+        // own authorizing state, when a redirect would break the sign-in under way.
+        if (!Navigation.ToBaseRelativePath(Navigation.Uri).StartsWith("authentication/"))
+            Navigation.NavigateToLogin("authentication/login");
     }
 }

@@ -96,10 +96,7 @@ public class RecordDoubleClickEventArgs<TValue>
     public TValue? RowData { get; set; }
 }
 
-public class CommandClickEventArgs<TValue>
-{
-    public TValue? RowData { get; set; }
-}
+public class CommandClickEventArgs<TValue> { }
 
 public class ActionEventArgs<TValue> { }
 

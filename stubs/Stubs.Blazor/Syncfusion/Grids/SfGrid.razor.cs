@@ -128,7 +128,9 @@ public partial class SfGrid<TValue> : GridHost
         if (AdaptorType is null) return (new(), 0);
         _adaptor ??= (DataAdaptor)ActivatorUtilities.GetServiceOrCreateInstance(Services, AdaptorType);
         var search = Query?.Searches.ToList() ?? new();
-        var fields = Shown.Where(c => c.ShowInColumnChooser && !string.IsNullOrEmpty(c.Field)).Select(c => c.Field!).ToList();
+        // The search looks in the shown columns, or in all chooser columns while none is shown.
+        var searchable = (Columns ?? new()).Where(c => c.ShowInColumnChooser && !string.IsNullOrEmpty(c.Field)).ToList();
+        var fields = (searchable.Any(c => c.Visible) ? searchable.Where(c => c.Visible) : searchable).Select(c => c.Field!).ToList();
         if (!string.IsNullOrWhiteSpace(_search) && fields.Count > 0)
             search.Add(new SearchFilter { Key = _search, Fields = fields, Operator = "contains", IgnoreCase = true });
         var request = new DataManagerRequest
@@ -160,7 +162,7 @@ public partial class SfGrid<TValue> : GridHost
     private async Task OnToolbar(string item)
     {
         if (item == "ColumnChooser") _chooserOpen = !_chooserOpen;
-        if (Events is not null) await Events.OnToolbarClick.InvokeAsync(new ClickEventArgs { Item = new ItemModel { Id = ItemId(item), Text = ItemText(item) } });
+        if (Events is not null) await Events.OnToolbarClick.InvokeAsync(new ClickEventArgs { Item = new ItemModel { Id = ItemId(item) } });
     }
 
     private async Task OnSearch(ChangeEventArgs e)

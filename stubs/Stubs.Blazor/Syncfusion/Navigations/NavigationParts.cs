@@ -18,7 +18,6 @@ public class ClickEventArgs
 public class ItemModel
 {
     public string Id { get; set; } = string.Empty;
-    public string Text { get; set; } = string.Empty;
 }
 
 /// <summary>Holds the TabItem children of an SfTab.</summary>
