@@ -1,10 +1,12 @@
 using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Pelravel.Web.Morema.Client.Components.Datagrid;
+using Pelravel.Web.Morema.Client.Components.Datagrid.GridColumnGenerator;
 using Pelravel.Web.Morema.Client.Services.DataAdaptor;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Models;
+using Pelravel.Web.Morema.Services.DynamicConfiguration.Services.Configuration;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Services.Settings;
-using Pelravel.Web.Morema.Client.Components.Datagrid.GridColumnGenerator;
-using Microsoft.Extensions.DependencyInjection;
 using Pelravel.Web.Morema.Shared.Models;
 using Pelravel.Web.Morema.Shared.ViewModels;
 using Syncfusion.Blazor.Data;
@@ -56,7 +58,7 @@ public class GridTests : BunitContext
         var api = this.AddClient(_ => $$"""
             {"items":[{"Id":"{{T}}","ResourceId":"{{R}}","StartedAt":"2024-03-05T10:00:00","EndedAt":"2024-03-05T11:30:00",
               "Origin":{"type":"Point","coordinates":[10.2,56.1]},"Destination":{"type":"Point","coordinates":[0,0]},
-              "OriginAddress":"Aarhus","Length":12345,"EmissionsCo2":2,"Comment":"Kunde","TripType":"Private",
+              "OriginAddress":"Aarhus","Length":12345,"EmissionsCo2":1.5,"Comment":"Kunde","TripType":"Private",
               "Expenses":[{"ExpenseId":"{{E}}","Title":"Bro","Amount":30,"BlobIds":["{{B}}"]}],
               "Attachments":[{"AttachmentId":"{{A}}","BlobId":"{{B}}"}]}],"totalItems":41}
             """);
@@ -69,7 +71,7 @@ public class GridTests : BunitContext
         var trip = Assert.IsType<TripViewModel>(Assert.Single(result.Result!));
         Assert.Equal((T, R, new DateTime(2024, 3, 5, 10, 0, 0), TimeSpan.FromMinutes(90)), (trip.Id, trip.ResourceId, trip.StartedAt, trip.Duration!.Value));
         Assert.Equal((10.2, 56.1, true), (trip.Origin!.X, trip.Origin.Y, trip.Destination!.IsEmpty));
-        Assert.Equal(("Aarhus", 12345d, 2d, "Kunde", TripType.Private), (trip.OriginAddress, trip.Length, trip.EmissionsCo2, trip.Comment, trip.TripType));
+        Assert.Equal(("Aarhus", 12345d, 1.5d, "Kunde", TripType.Private), (trip.OriginAddress, trip.Length, trip.EmissionsCo2, trip.Comment, trip.TripType));
         Assert.Equal((E, "Bro", 30d, B), (trip.Expenses[0].ExpenseId, trip.Expenses[0].Title, trip.Expenses[0].Amount, trip.Expenses[0].BlobIds.Single()));
         Assert.Equal((A, B), (trip.Attachments[0].AttachmentId, trip.Attachments[0].BlobId));
     }
@@ -135,6 +137,7 @@ public class GridTests : BunitContext
         var grid = Render<MoremaGrid>(p => p.Add(x => x.ResourceType, "vehicle"));
         grid.WaitForAssertion(() => Assert.Contains("AB 12 345", grid.Markup));
         Assert.Equal(("600", "800"), (grid.Instance.GridHeight, grid.Instance.GridWidth));
+        // The grid's unset date bounds never reach the query.
         Assert.Contains(api.Calls, c => c.Request == "GET /api/resources/query?take=20&skip=0");
 
         await grid.InvokeAsync(() => grid.Find("select").Change("50"));
@@ -147,8 +150,8 @@ public class GridTests : BunitContext
         await grid.InvokeAsync(() => grid.Find("th:nth-child(1)").Drop());
         await Client.Eventually(() => Assert.Equal("""{"columnsSelected":["km","plate","Edit"]}""", api.Saved["VehicleDatagridSettings"]));
 
-        var next = new DynamicUserSettings<DatagridSettings>(new Pelravel.Web.Morema.Services.DynamicConfiguration.Services.Configuration.AuthenticatedConfigurationService(api.Client()),
-            Microsoft.Extensions.Logging.Abstractions.NullLogger<DynamicUserSettings<DatagridSettings>>.Instance);
+        // The next load reads the saved page size back.
+        var next = new DynamicUserSettings<DatagridSettings>(new AuthenticatedConfigurationService(api.Client()), NullLogger<DynamicUserSettings<DatagridSettings>>.Instance);
         await next.PerformInitializationAsync();
         Assert.Equal(50, next.Value.PageSize);
     }

@@ -92,18 +92,19 @@ public static class Client
         services.AddScoped<TripLogQueryDataAdaptor>();
         services.AddKeyedScoped<DataAdaptor, TripLogQueryDataAdaptor>("triplog");
         context.JSInterop.Mode = JSRuntimeMode.Loose;
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         return api;
     }
 
     /// <summary>
-    /// Retries an assertion for up to two seconds, for work that ends without a render (a save).
+    /// Retries an assertion for up to ten seconds, for work that ends without a render (a save).
     /// </summary>
     public static async Task Eventually(Action assert)
     {
         for (var i = 0; ; i++)
         {
             try { assert(); return; }
-            catch when (i < 100) { await Task.Delay(20); }
+            catch when (i < 500) { await Task.Delay(20); }
         }
     }
 

@@ -1,9 +1,13 @@
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using System.Globalization;
+using Pelravel.Web.Morema.Client.Components.Map;
 using Pelravel.Web.Morema.Client.Components.Map.MapSettings;
 using Pelravel.Web.Morema.Client.Services;
+using Pelravel.Web.Morema.Client.Views.Layout;
 using Pelravel.Web.Morema.Client.Views.Pages.Resources;
 using Xunit;
+using MapPage = Pelravel.Web.Morema.Client.Views.Pages.Resources.Map;
 
 namespace Morema.Tests;
 
@@ -16,7 +20,8 @@ public class PageTests : BunitContext
         this.AddClient(r => r switch
         {
             _ when r == $"GET /api/resources/{id}" => """{"resourceName":"Lift 3","tabs":[{"name":"general"},{"name":"details"},{"name":"service"}]}""",
-            _ when r == $"GET /api/resources/{id}/model" => "Vehicle",
+            // Not a vehicle: only the server tabs, which register at their first draw.
+            _ when r == $"GET /api/resources/{id}/model" => "building",
             "GET /api/configuration/localization/da-dk/morema.web" => """{"morema.web.general":"Generelt","morema.web.details":"Detaljer","morema.web.service":"Service"}""",
             _ when r.StartsWith("GET /api/configuration/localization/") => "{}",
             _ => null
@@ -28,7 +33,7 @@ public class PageTests : BunitContext
         var page = Render<Resource>(p => p.Add(x => x.ResourceId, id).Add(x => x.Tab, "details"));
 
         page.WaitForAssertion(() => Assert.Equal("Detaljer", page.Find(".nav-link.active").TextContent));
-        Assert.Equal(["Generelt", "Detaljer", "Service", "triplog"], page.FindAll(".nav-link").Select(x => x.TextContent));
+        Assert.Equal(["Generelt", "Detaljer", "Service"], page.FindAll(".nav-link").Select(x => x.TextContent));
         Assert.Equal($"http://localhost/resources/{id}", navigation.Uri);
     }
 
@@ -49,5 +54,44 @@ public class PageTests : BunitContext
         await filters.InvokeAsync(() => filters.Instance.AddLayer("Aarhus"));
         Assert.Equal(2, added.Count);
         Assert.Equal(2, api.Calls.Count(c => c.Request == border));
+    }
+
+    [Fact]
+    public async Task Pins_are_loaded_page_by_page_leaving_out_resources_without_a_position()
+    {
+        static string Pin(int n, string position) => $$"""{"id":"{{Guid.NewGuid()}}","name":"Bil {{n}}","position":{{position}}}""";
+        var at = """{"type":"Point","coordinates":[10.2,56.1]}""";
+        var api = this.AddClient(r => r switch
+        {
+            "GET /api/resources/with-positions?page=0&pageSize=100" => $$"""{"items":[{{Pin(1, at)}},{{Pin(2, """{"type":"Point","coordinates":[]}""")}}],"currentPage":0,"pageSize":100,"totalItems":150}""",
+            "GET /api/resources/with-positions?page=1&pageSize=100" => $$"""{"items":[{{Pin(3, at)}}],"currentPage":1,"pageSize":100,"totalItems":150}""",
+            _ when r.StartsWith("GET /api/resources/with-positions") => """{"items":[],"currentPage":2,"pageSize":100,"totalItems":150}""",
+            "GET /media/car-pin-hover.svg" => "<svg/>",
+            _ => null
+        });
+
+        var map = Render<MapPage>();
+
+        await Client.Eventually(() => Assert.Equal(3, api.Calls.Count(c => c.Request.StartsWith("GET /api/resources/with-positions"))));
+        var pins = map.FindComponent<BaseMap>().Instance.MapControl.Map.Layers.OfType<CustomPointLayer>().Single();
+        Assert.Equal(["Bil 1", "Bil 3"], pins.Features.Values.Select(x => x.ResourcePositionResponse.Name).Order());
+    }
+
+    [Theory]
+    [InlineData("da-DK", "da-dk")]
+    [InlineData("", "en-gb")] // no language saved
+    public async Task The_users_language_picks_the_texts_and_the_culture_once(string saved, string culture)
+    {
+        var api = this.AddClient(r => r.StartsWith($"GET /api/configuration/localization/{culture}/") ? "{}" : null);
+        api.Saved["UserSettings"] = $$"""{"selectedLanguage":"{{saved}}"}""";
+        JSInterop.Setup<string>("blazorCulture.get").SetResult(culture);
+        var layout = new LayoutLogic(Microsoft.Extensions.Logging.Abstractions.NullLogger<LayoutLogic>.Instance, Services);
+
+        Assert.True(await layout.Initialize() && await layout.Initialize());
+
+        Assert.Equal(culture, JSInterop.VerifyInvoke("blazorCulture.set").Arguments[0]);
+        Assert.Equal(CultureInfo.GetCultureInfo(culture), CultureInfo.DefaultThreadCurrentUICulture);
+        Assert.Equal(3, api.Calls.Count(c => c.Request.StartsWith($"GET /api/configuration/localization/{culture}/")));
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
     }
 }

@@ -212,8 +212,8 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
     }
 
     /// <summary>
-    /// Normalises a raw JSON field value by trying Guid, then DateTime, then double. The order
-    /// decides the type: "12" has no Guid or date form, so it becomes the double 12. null becomes
+    /// Normalises a raw JSON field value by trying Guid, then double, then DateTime. The order
+    /// decides the type: "12.5" also reads as a date, so numbers are tried first. null becomes
     /// an empty string. Only values that match none of these are inspected further or returned as
     /// text.
     /// </summary>
@@ -225,11 +225,11 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
         if (Guid.TryParse(value.ToString(), out var guidResult))
             return guidResult;
 
-        if (DateTime.TryParse(value.ToString(), CultureInfo.InvariantCulture, out var dateTimeResult))
-            return dateTimeResult;
-
         if (Double.TryParse(value.ToString(), CultureInfo.InvariantCulture, out var doubleResult))
             return doubleResult;
+
+        if (DateTime.TryParse(value.ToString(), CultureInfo.InvariantCulture, out var dateTimeResult))
+            return dateTimeResult;
 
         if (value is JsonDocument json)
         {

@@ -82,6 +82,12 @@ public class Resource : ComponentBase
         var resource = await ResourceService.GetResource(ResourceId);
         _resourceName = resource.ResourceName;
         _resourceTabs = resource.Tabs;
+        // MoremaTab is only captured after the first render, so setting it here relies on the
+        // reference already being assigned when this runs; it must precede the tabs' first draw.
+        if (Tab != null)
+        {
+            MoremaTab.TargetTabTitle = Tab;
+        }
         
         await LoadFeatureSettings();
         
@@ -110,13 +116,6 @@ public class Resource : ComponentBase
             new Breadcrumb("Ressourcer", "/Resources"),
             new Breadcrumb(_resourceName, $"/Resources/{ResourceId}"),
         };
-        
-        // MoremaTab is only captured after the first render, so setting it here relies on the
-        // reference already being assigned when this runs.
-        if (Tab != null)
-        {
-            MoremaTab.TargetTabTitle = Tab;
-        }
     }
 
     /// <summary>
