@@ -75,8 +75,8 @@ public class MapService : IMapService
         FontMapper.Default =
             new CustomFontMapper(labelCache);
         // The callout renderer is only added once, so calling this again keeps an existing
-        // registration.
-        if (!mapRenderer.TryGetStyleRenderer(typeof(CustomCalloutStyle), out _))
+        // registration. The map control gives no renderer in the browser, where Skia cannot run.
+        if (mapRenderer != null && !mapRenderer.TryGetStyleRenderer(typeof(CustomCalloutStyle), out _))
         {
             MapRenderer.RegisterStyleRenderer(typeof(CustomCalloutStyle),
                 new CustomCalloutRenderer());

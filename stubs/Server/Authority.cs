@@ -75,7 +75,7 @@ public static class Authority
 
             var signedOut = r.Cookies.ContainsKey(SignedOut) && q["confirm"] != "1";
             if (signedOut && q["prompt"] != "none")
-                return Results.Content($"""<!DOCTYPE html><title>Sign in</title><p>You are signed out.</p><a id="sign-in" href="{WebUtility.HtmlEncode(r.Path + r.QueryString + "&confirm=1")}">Sign in as {WebUtility.HtmlEncode(user["name"]?.ToString())}</a>""", "text/html");
+                return Results.Content($"""<!DOCTYPE html><title>Sign in</title><link rel="icon" href="data:,"><p>You are signed out.</p><a id="sign-in" href="{WebUtility.HtmlEncode(r.Path + r.QueryString + "&confirm=1")}">Sign in as {WebUtility.HtmlEncode(user["name"]?.ToString())}</a>""", "text/html");
             if (q["confirm"] == "1")
                 r.HttpContext.Response.Cookies.Delete(SignedOut, new CookieOptions { Path = Path });
 

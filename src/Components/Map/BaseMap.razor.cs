@@ -8,6 +8,7 @@ using Mapsui.Tiling.Layers;
 using Mapsui.Providers;
 using Mapsui.UI.Blazor;
 using Mapsui.Animations;
+using Mapsui.Extensions;
 using Mapsui.Manipulations;
 using Mapsui.Nts.Providers;
 using Mapsui.Rendering;
@@ -177,10 +178,11 @@ namespace Pelravel.Web.Morema.Client.Components.Map
                 coordY = MapControl.Map.Navigator.Viewport.CenterY;
             }
 
-            // The start view (Mapsui 4's Home) is set once the viewport is first sized, to the
-            // centre chosen above at ResolutionLevel over a 3 ms linear animation; handlers added on
-            // later base map changes never run.
-            MapControl.Map.ViewportInitialized += (_, _) => MapControl.Map.Navigator.CenterOnAndZoomTo(
+            // The start view (Mapsui 4's Home, run once when the viewport was first sized): the
+            // centre chosen above at ResolutionLevel over a 3 ms linear animation. 5.1 postpones
+            // navigator calls made before the viewport has a size, so it is only set until then.
+            if (!MapControl.Map.Navigator.Viewport.HasSize())
+                MapControl.Map.Navigator.CenterOnAndZoomTo(
                                         SphericalMercator.FromLonLat(new MPoint(coordX, coordY)),
                                         MapControl.Map.Navigator.Resolutions[ResolutionLevel],
                                         duration: 3,
@@ -216,10 +218,7 @@ namespace Pelravel.Web.Morema.Client.Components.Map
                 // bounds are min then max.
                 MapControl.Map.Navigator.OverrideZoomBounds = new MMinMax(MapControl.Map.Navigator.Resolutions[MinZoom], MapControl.Map.Navigator.Resolutions[MaxZoom]);
                 MapControl.Map.Info += MapOnInfo;
-                // SkiaSharp has no native library in the browser here, so the fonts and the callout
-                // renderer cannot load there; the map is drawn without them.
-                try { await MapService.AddFont(MapControl.Renderer); }
-                catch (Exception ex) { Logger.LogWarning(ex, "Map fonts not loaded: {Exception}", ex.Message); }
+                await MapService.AddFont(MapControl.Renderer);
                 await OnRendered.InvokeAsync();
             }
         }

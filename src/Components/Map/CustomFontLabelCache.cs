@@ -72,7 +72,8 @@ public class CustomFontLabelCache
     {
         if (!_cacheTypeface.TryGetValue(font, out object? typeFace))
         {
-            if (font.FontFamily == "BebasNeue" || font.FontFamily == "SourceSans")
+            // SkiaSharp has no native library in the browser here, so there the font stays unread.
+            if (!OperatingSystem.IsBrowser() && (font.FontFamily == "BebasNeue" || font.FontFamily == "SourceSans"))
             {
                 typeFace = SKTypeface.FromStream(fontStream);
             }

@@ -152,7 +152,7 @@ public class Map : ComponentBase, IDisposable
                     .Where(x => x.Position != Point.Empty)
                     .Select(x => x)
                     .ToList();
-                BaseMap.AddMarkers(positionsResult);
+                await BaseMap.AddMarkers(positionsResult);
                 // Stops when CurrentPage equals the page count. For example, 250 items with a page
                 // size of 100 give ceiling(2.5) = 3, so requests keep going until the current page
                 // is 3. Otherwise the next request uses the server's CurrentPage plus one.

@@ -149,11 +149,11 @@ public class MoremaTabs : ComponentBase
     public void NotifyTabRendered()
     {
         _renderedTabsCount++;
-        // Runs once, when the last registered tab reports; tabs added later raise the count past
-        // the total and never match again.
-        if (_renderedTabsCount == this.TabItems.Count && !string.IsNullOrEmpty(TargetTabTitle))
+        // Runs once, when the last registered tab reports and the target is among the tabs (a tab
+        // the page adds later, like the trip log, may be the target).
+        if (_renderedTabsCount == this.TabItems.Count && ActivateTabByTitle(TargetTabTitle))
         {
-            ActivateTabByTitle(TargetTabTitle);
+            TargetTabTitle = null!;
             // Drops the last path segment, which holds the tab name, so "/resource/5/Files"
             // becomes "/resource/5".
             var uriParts = NavigationManager.Uri.Split('/').ToList();
@@ -170,11 +170,12 @@ public class MoremaTabs : ComponentBase
     /// effectively activating that tab in the UI.
     /// </summary>
     /// <param name="title">The title of the tab to activate.</param>
+    /// <returns>Whether a tab was activated.</returns>
     /// <remarks>
     /// If the title is not empty and matches a tab title, the SfTab's SelectedItem property will be set to the corresponding index,
     /// and the UI will be updated.
     /// </remarks>
-    private void ActivateTabByTitle(string title)
+    private bool ActivateTabByTitle(string title)
     {
         if (!string.IsNullOrEmpty(title))
         {
@@ -186,9 +187,11 @@ public class MoremaTabs : ComponentBase
             {
                 SfTab.SelectedItem = indexOfTab;
                 StateHasChanged();
+                return true;
             }
                
         }
+        return false;
     }
 
     private async Task SelectedItemChanged(int index)

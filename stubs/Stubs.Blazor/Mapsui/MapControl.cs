@@ -66,9 +66,11 @@ public class MapControl : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Created on first use: MapRenderer's type initializer needs SkiaSharp's native library.
+    /// Created on first use; null in the browser, where SkiaSharp's native library is missing here
+    /// (MapRenderer's type initializer fails there, and its half-made Skia objects end the runtime
+    /// when finalized).
     /// </summary>
-    public MapRenderer Renderer => _renderer ??= new MapRenderer();
+    public MapRenderer? Renderer => OperatingSystem.IsBrowser() ? null : _renderer ??= new MapRenderer();
 
     /// <summary>
     /// Gives the navigator the element's size once it has one; calls made before are then run.

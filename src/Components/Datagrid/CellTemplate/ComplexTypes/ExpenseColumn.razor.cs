@@ -112,6 +112,7 @@ public partial class ExpenseColumn : GridCommandColumn
     private async Task GetCurrentExpenseFiles(Guid expenseId)
     {
         CurrentExpense = CurrentTrip?.Expenses.Find(x => x.ExpenseId == expenseId);
+        CurrentExpenseId = CurrentExpense?.ExpenseId;
         // Looks the expense up again by the id found above and passes a copy of its blob ids; a
         // null result from the file service becomes an empty list so the upload component always
         // gets a list.
