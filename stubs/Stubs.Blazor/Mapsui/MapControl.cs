@@ -105,6 +105,9 @@ public class MapControl : ComponentBase, IDisposable
         _pumping = true;
         try
         {
+            // Not inside the caller: SetSize raises ViewportChanged before its postponed calls
+            // (the start view's animation) have run, and a step then would end that animation.
+            await Task.Yield();
             while (_dirty && !_disposed)
             {
                 _dirty = false;
