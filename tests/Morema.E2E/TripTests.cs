@@ -60,15 +60,21 @@ public class TripTests(App app)
     {
         var (id, row) = await OpenTrip();
         await row.Locator(".fa-paperclip-vertical").ClickAsync();
-        await Dialog.Locator("input[type=file]").SetInputFilesAsync(File("bilag.txt"));
-        Assert.Single((await Trip(id, t => t["attachments"]!.AsArray().Count > 0))["attachments"]!.AsArray());
-
-        await Page.ClickAsync("#export-close-button-route");
-        await row.Locator(".fa-paperclip-vertical").ClickAsync();
         var file = Dialog.Locator("li", new() { HasText = "bilag" });
-        await Expect(file).ToHaveCountAsync(1);
-        await file.Locator(".btn-close").ClickAsync();
-        Assert.Empty((await Trip(id, t => t["attachments"]!.AsArray().Count == 0))["attachments"]!.AsArray());
+        // Removed right after its upload, then uploaded again and removed after reopening.
+        for (var reopen = 0; reopen < 2; reopen++)
+        {
+            await Dialog.Locator("input[type=file]").SetInputFilesAsync(File("bilag.txt"));
+            Assert.Single((await Trip(id, t => t["attachments"]!.AsArray().Count > 0))["attachments"]!.AsArray());
+            if (reopen == 1)
+            {
+                await Page.ClickAsync("#export-close-button-route");
+                await row.Locator(".fa-paperclip-vertical").ClickAsync();
+            }
+            await Expect(file).ToHaveCountAsync(1);
+            await file.Locator(".btn-close").ClickAsync();
+            Assert.Empty((await Trip(id, t => t["attachments"]!.AsArray().Count == 0))["attachments"]!.AsArray());
+        }
         Assert.Empty(app.ErrorsSince(_mark));
     }
 

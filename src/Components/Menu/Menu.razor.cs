@@ -55,8 +55,7 @@ namespace Pelravel.Web.Morema.Client.Components.Menu
                 // in UpdateSubmenuItems fails.
                 var startingDash = Locale["menu.items.resource.text"];
                 // The script's initialize measures rendered nav items, so it can only run once the
-                // markup exists after the first render; yielding lets the page run that script first.
-                await Task.Yield();
+                // markup exists after the first render.
                 await JSRuntime.InvokeVoidAsync("initialize", []);
                 // Passing firstRender as true skips navigation, so loading the page does not
                 // redirect to the map.
