@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 using Microsoft.Playwright;
 using static Microsoft.Playwright.Assertions;
@@ -69,6 +70,8 @@ public class ResourceTests(App app)
         await Expect(trips).ToHaveCountAsync(await Trips(now.Month));
 
         var month = now.Month == 1 ? 2 : now.Month - 1;
+        var monthName = CultureInfo.GetCultureInfo("da-DK").DateTimeFormat.GetMonthName(now.Month);
+        await Expect(page.Locator(".filter-container button.form-select")).ToContainTextAsync(monthName);
         await page.ClickAsync(".filter-container button.form-select");
         await page.Locator(".filter-container .dropdown-item").Nth(month - 1).ClickAsync();
         await Expect(trips).ToHaveCountAsync(await Trips(month));

@@ -73,9 +73,12 @@ public partial class SfDropDownList<TValue, TItem> : BaseComponent
         if (Events is not null) await Events.Closed.InvokeAsync(new ClosedEventArgs());
     }
 
+    // Attached from here on, so a value set on the component (even in its parent's first
+    // OnAfterRender, which runs before this one's) re-renders it.
+    protected override void OnInitialized() => _rendered = true;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        _rendered = true;
         if (_opened is null) return;
         _opened.TrySetResult();
         _opened = null;
