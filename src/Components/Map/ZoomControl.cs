@@ -22,29 +22,21 @@ public class ZoomControl : ComponentBase
         builder.AddAttribute(1, "id", "map-zoom-control");
         builder.AddAttribute(2, "class", "map-zoom-control btn-group-vertical shadow bg-body rounded");
 
-        builder.OpenElement(3, "button");
-        builder.AddAttribute(4, "id", "map-zoom-in");
-        builder.AddAttribute(5, "type", "button");
-        builder.AddAttribute(6, "class", "btn btn-light");
-        builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ChangeZoom(ZoomActions.Increase)));
-        builder.AddContent(8, "+");
-        builder.CloseElement();
-
-        builder.OpenElement(9, "button");
-        builder.AddAttribute(10, "id", "map-zoom-out");
-        builder.AddAttribute(11, "type", "button");
-        builder.AddAttribute(12, "class", "btn btn-light");
-        builder.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ChangeZoom(ZoomActions.Decrease)));
-        builder.AddContent(14, "\u2212");
-        builder.CloseElement();
-
-        builder.OpenElement(15, "button");
-        builder.AddAttribute(16, "id", "map-zoom-reset");
-        builder.AddAttribute(17, "type", "button");
-        builder.AddAttribute(18, "class", "btn btn-light");
-        builder.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ChangeZoom(ZoomActions.Reset)));
-        builder.AddContent(20, "\u2302");
-        builder.CloseElement();
+        foreach (var (id, action, text) in new[]
+                 {
+                     ("map-zoom-in", ZoomActions.Increase, "+"),
+                     ("map-zoom-out", ZoomActions.Decrease, "\u2212"),
+                     ("map-zoom-reset", ZoomActions.Reset, "\u2302")
+                 })
+        {
+            builder.OpenElement(3, "button");
+            builder.AddAttribute(4, "id", id);
+            builder.AddAttribute(5, "type", "button");
+            builder.AddAttribute(6, "class", "btn btn-light");
+            builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ChangeZoom(action)));
+            builder.AddContent(8, text);
+            builder.CloseElement();
+        }
 
         builder.CloseElement();
     }
