@@ -70,7 +70,8 @@ public class ResourceTests(App app)
         await Expect(trips).ToHaveCountAsync(await Trips(now.Month));
 
         var month = now.Month == 1 ? 2 : now.Month - 1;
-        var monthName = CultureInfo.GetCultureInfo("da-DK").DateTimeFormat.GetMonthName(now.Month);
+        var culture = await page.EvaluateAsync<string>("blazorCulture.get()");
+        var monthName = CultureInfo.GetCultureInfo(culture).DateTimeFormat.GetMonthName(now.Month);
         await Expect(page.Locator(".filter-container button.form-select")).ToContainTextAsync(monthName);
         await page.ClickAsync(".filter-container button.form-select");
         await page.Locator(".filter-container .dropdown-item").Nth(month - 1).ClickAsync();
