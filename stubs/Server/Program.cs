@@ -1,6 +1,6 @@
 // Stand-in for the Morema backend: it hosts the client and serves the Morema Web API, the file
 // service, the dynamic configuration API, the sign-in authority and the municipality borders from
-// the seed files in Data/, kept in memory.
+// the seed files in Data/, kept in memory, and blank map tiles.
 using System.Text.Json.Serialization;
 using Morema.Stubs.Server;
 using NetTopologySuite.IO.Converters;
@@ -25,5 +25,6 @@ app.MapConfigurationApi();
 app.MapMoremaApi();
 app.MapFileService();
 app.MapBorders();
+app.MapTiles();
 app.MapFallbackToFile("index.html");
 app.Run();

@@ -3,7 +3,6 @@
 using System.Diagnostics;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using Microsoft.Playwright;
 
 namespace Morema.E2E;
@@ -52,7 +51,7 @@ public sealed class App : IAsyncLifetime
             Headless = true,
             Args = ["--no-sandbox", "--disable-gpu", "--ignore-certificate-errors", "--disable-background-networking",
                 "--disable-component-update", "--disable-sync", "--no-first-run",
-                "--host-resolver-rules=MAP api.dataforsyningen.dk 127.0.0.1:5101, MAP login.microsoftonline.com 127.0.0.1:5101"]
+                "--host-resolver-rules=MAP api.dataforsyningen.dk 127.0.0.1:5101, MAP login.microsoftonline.com 127.0.0.1:5101, MAP tile.openstreetmap.org 127.0.0.1:5101, MAP *.tiles.virtualearth.net 127.0.0.1:5101"]
         });
         var context = await _browser.NewContextAsync(new() { BaseURL = Origin, IgnoreHTTPSErrors = true, AcceptDownloads = true, ViewportSize = new() { Width = 1400, Height = 900 } });
         context.Request += (_, r) =>
@@ -60,12 +59,6 @@ public sealed class App : IAsyncLifetime
             if (r.Url.StartsWith(Origin) && r.Headers.TryGetValue("authorization", out var auth))
                 Token = auth[7..];
         };
-        // The map's tile servers are out of reach here: each tile is a blank one.
-        await context.RouteAsync(new Regex(@"^https://[^/]+\.(openstreetmap\.org|virtualearth\.net)/"), r => r.FulfillAsync(new()
-        {
-            ContentType = "image/png",
-            BodyBytes = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==")
-        }));
         // The trip export prints; here a print is only logged.
         await context.AddInitScriptAsync("window.print = () => console.log('window.print')");
         Page = await context.NewPageAsync();
