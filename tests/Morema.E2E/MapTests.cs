@@ -36,11 +36,15 @@ public class MapTests(App app)
     [Fact]
     public async Task MapShowsPinsOpensTheirPanelFiltersSwitchesLayersAndZooms()
     {
+        // In this window the Toyota lies inside the box of the map's settings panel, whose blank
+        // parts let clicks through to the map.
+        await app.Page.SetViewportSizeAsync(1200, 850);
         var page = await app.Open("/map");
         var pins = page.Locator("svg circle");
         await Expect(pins).ToHaveCountAsync((await app.Get("api/resources/with-positions?page=0&pageSize=100"))["items"]!.AsArray().Count);
 
-        var toyota = await Pin(page, "Toyota Corolla CD 23 456");
+        var (toyota, box) = (await Pin(page, "Toyota Corolla CD 23 456"), (await page.Locator("#map-setting-container").BoundingBoxAsync())!);
+        Assert.True(toyota[0] > box.X && toyota[0] < box.X + box.Width && toyota[1] > box.Y && toyota[1] < box.Y + box.Height);
         await page.Mouse.ClickAsync(toyota[0], toyota[1]);
         await Expect(page.Locator("#offcanvasScrollingLabel")).ToHaveTextAsync("Toyota Corolla");
         await page.ClickAsync("#offcanvas-close-button");
@@ -77,5 +81,6 @@ public class MapTests(App app)
 
         await page.WaitForRequestAsync(r => r.Url.Contains("api/resources/with-positions?page=0"), new() { Timeout = 35000 });
         Assert.Empty(app.ErrorsSince(_mark));
+        await page.SetViewportSizeAsync(1400, 900);
     }
 }
