@@ -26,7 +26,7 @@ public static class WebAssemblyHostBuilderExtensions
 
         var page = configuration.FirstOrDefault();
 
-        var json = page.Value.ToString();
+        var json = page.Value?.ToString();
         if (json is not null)
         {
             // The entry value must be JSON matching AuthenticationOptions. A null result stops
@@ -64,7 +64,7 @@ public static class WebAssemblyHostBuilderExtensions
 
         var page = configuration.FirstOrDefault();
 
-        var json = page.Value.ToString();
+        var json = page.Value?.ToString();
         if (json is not null)
         {
             var fileSettings = JsonSerializer.Deserialize<FileServiceOptions>(json);

@@ -41,9 +41,10 @@ namespace Pelravel.Web.Morema.Client.Services
         public LocalizedString this[string name] => GetString(name);
 
         /// <summary>
-        /// Arguments are ignored; the text is returned unformatted.
+        /// The text with the arguments put into its placeholders.
         /// </summary>
-        public LocalizedString this[string name, params object[] arguments] => GetString(name);
+        public LocalizedString this[string name, params object[] arguments] =>
+            new(name, string.Format(GetString(name).Value, arguments), GetString(name).ResourceNotFound);
 
         public IEnumerable<LocalizedString> GetAllStrings(bool includeParentCultures) => _localizedStrings;
 
@@ -67,7 +68,7 @@ namespace Pelravel.Web.Morema.Client.Services
                 var localizationData = await _configurationService.GetUserLocalization(culture, "morema.web");
                 _localizedStrings = localizationData.Select(x =>
                 {
-                    return new LocalizedString(x.Key.Split("morema.web.")[1], x.Value.ToString() ?? x.Key);
+                    return new LocalizedString(x.Key.Split("morema.web.")[1], x.Value?.ToString() ?? x.Key);
                 }).ToList();
 
                 // Shared strings are appended after app strings; on a duplicate name GetString's
@@ -77,7 +78,7 @@ namespace Pelravel.Web.Morema.Client.Services
                 _localizedStrings.AddRange(
                     sharedLocalizationData.Select(x =>
                     {
-                        return new LocalizedString(x.Key.Split("morema.shared.")[1], x.Value.ToString() ?? x.Key);
+                        return new LocalizedString(x.Key.Split("morema.shared.")[1], x.Value?.ToString() ?? x.Key);
                     }).ToList());
 
 

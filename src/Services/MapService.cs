@@ -56,7 +56,7 @@ public class MapService : IMapService
     /// </summary>
     public async Task AddFont(IMapRenderer mapRenderer)
     {
-        var labelCache = new CustomFontLabelCache();
+        var labelCache = new CustomFontLabelCache(_httpClient);
         await using var stream =
             await _httpClient.GetStreamAsync(
                 $"{_navigationManager.BaseUri}fonts/BebasNeue/BebasNeue-Regular.ttf");

@@ -42,12 +42,11 @@ public class TripLogService : ITripLogService
     {
         var now = DateTime.UtcNow;
         // The period covers the current UTC month, not the local one: in March, start is 1 March
-        // 00:00 and end is 31 March 00:00, so trips later on the last day fall outside unless the
-        // API treats the end date as inclusive of the whole day.
+        // 00:00:00.000 and end is 31 March 23:59:59.999, so the whole last day is inside.
         var monthStart = new DateTime(now.Year, now.Month, 1, 0, 0, 0, DateTimeKind.Utc);
         var res = await GetTripsOverTime(resourceId, 
             monthStart, 
-            monthStart.AddMonths(1).AddDays(-1),
+            monthStart.AddMonths(1).AddMilliseconds(-1),
             skip, take);
         
         return res;
@@ -137,13 +136,13 @@ public class TripLogService : ITripLogService
             var query = $"{trip.ResourceId}/trip-entries/{trip.Id}";
             
             var resposne = await _httpClient.PatchAsJsonAsync($"api/triplog/{query}", req, _options);
-            // A failed status is logged and swallowed; callers get no signal that the update did
-            // not happen.
+            // A failed status is logged and thrown on, so callers know the update did not happen.
             resposne.EnsureSuccessStatusCode();
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, "An error occurred: {Ex}", ex.Message);
+            throw;
         }
     }
 
@@ -200,11 +199,11 @@ public class TripLogService : ITripLogService
                 fileIds = foundFileIds.Cast<Guid>().ToArray();
             } 
             
-            // When the expense is not on the view model, this falls back to an empty list, and the
-            // request then carries only the title and amount.
+            // When the expense is not on the view model, this falls back to the new files alone, or
+            // to an empty list, and the request then carries only the title and amount.
             if (fileIds is null or { Length: 0 })
             {
-                fileIds = expense?.BlobIds ?? Array.Empty<Guid>();
+                fileIds = expense?.BlobIds ?? newFileResources?.Select(x => x.FileResourceId).ToArray() ?? Array.Empty<Guid>();
             }
             
             fileIds = fileIds.Distinct().ToArray();

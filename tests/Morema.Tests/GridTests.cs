@@ -2,11 +2,14 @@ using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Pelravel.Web.Morema.Client.Components.Datagrid;
+using Pelravel.Web.Morema.Client.Components.Datagrid.CellTemplate.ComplexTypes;
+using Pelravel.Web.Morema.Client.Components.Inputs;
 using Pelravel.Web.Morema.Client.Components.Datagrid.GridColumnGenerator;
 using Pelravel.Web.Morema.Client.Services.DataAdaptor;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Models;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Services.Configuration;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Services.Settings;
+using Pelravel.Common.Dataverse.Models.Resources;
 using Pelravel.Web.Morema.Shared.Models;
 using Pelravel.Web.Morema.Shared.ViewModels;
 using Syncfusion.Blazor.Data;
@@ -17,6 +20,8 @@ namespace Morema.Tests;
 public class GridTests : BunitContext
 {
     private static readonly Guid R = Guid.NewGuid(), T = Guid.NewGuid(), E = Guid.NewGuid(), A = Guid.NewGuid(), B = Guid.NewGuid();
+
+    static GridTests() => Pelravel.Web.Morema.Client.Configurations.Mapster.ConfigureTrip();
 
     private static SearchFilter Search(string fields, string key, string op) => new() { Fields = [.. fields.Split(',')], Key = key, Operator = op };
 
@@ -76,6 +81,36 @@ public class GridTests : BunitContext
         Assert.Equal((A, B), (trip.Attachments[0].AttachmentId, trip.Attachments[0].BlobId));
     }
 
+    [Fact]
+    public async Task A_trip_with_empty_fields_reads_as_a_trip_without_them()
+    {
+        // A trip still under way: no end, destination, type, expenses or attachments yet.
+        this.AddClient(_ => $$"""
+            {"items":[{"Id":"{{T}}","StartedAt":"2024-03-05T10:00:00","EndedAt":null,"Origin":null,"Destination":null,
+              "TripType":null,"Expenses":null,"Attachments":null}],"totalItems":1}
+            """);
+
+        var trips = (List<TripViewModel>)(await this.Get<TripLogQueryDataAdaptor>().ReadAsync(new() { Params = new Dictionary<string, object?> { ["ResourceId"] = R } }))!;
+
+        var trip = Assert.Single(trips);
+        Assert.Equal((T, DateTime.MinValue, true, true, null), (trip.Id, trip.EndedAt, trip.Origin!.IsEmpty, trip.Destination!.IsEmpty, trip.TripType));
+        Assert.Empty(trip.Expenses);
+        Assert.Empty(trip.Attachments);
+    }
+
+    [Fact]
+    public async Task Search_text_reaches_the_server_as_typed()
+    {
+        var api = this.AddClient(_ => """{"items":[],"totalItems":0}""");
+        var request = new DataManagerRequest { Take = 20, Search = [Search("plate", "A&B #1+2", "contains")], Params = new Dictionary<string, object?> { ["ResourceId"] = R } };
+
+        await this.Get<VehicleQueryDataAdaptor>().ReadAsync(request);
+        await this.Get<TripLogQueryDataAdaptor>().ReadAsync(request);
+
+        Assert.All(api.Sent, uri => Assert.Equal("plate contains 'A&B #1+2'", System.Web.HttpUtility.ParseQueryString(uri.Query)["search"]));
+        Assert.Equal(2, api.Sent.Count);
+    }
+
     [Theory]
     [InlineData("Commercial", TripType.Commercial)]
     [InlineData("Business", null)] // a name the query API does not use throws
@@ -104,6 +139,19 @@ public class GridTests : BunitContext
             columns.Select(c => $"{c.Field} {c.Index} {c.Visible}"));
         Assert.Equal("ui.datagrid.resources.header.km", columns[0].HeaderText);
         Assert.True(columns[4].IsPrimaryKey);
+    }
+
+    [Fact]
+    public void Vehicle_fields_come_from_every_resource_model_with_tabs()
+    {
+        static ResourceModel Model(params string[] fields) => new()
+        {
+            Tabs = fields.Length == 0 ? [] : [new() { Categories = [new() { Entries = [.. fields.Select(f => new ResourceModelEntry { FieldModel = new() { Name = f } })] }] }]
+        };
+
+        var fields = VehicleColumnGridGenerator.GetDataTypes([Model("plate"), Model(), Model("km", "plate")]);
+
+        Assert.Equal(["plate", "km"], fields.Keys);
     }
 
     [Fact]
@@ -154,5 +202,43 @@ public class GridTests : BunitContext
         var next = new DynamicUserSettings<DatagridSettings>(new AuthenticatedConfigurationService(api.Client()), NullLogger<DynamicUserSettings<DatagridSettings>>.Instance);
         await next.PerformInitializationAsync();
         Assert.Equal(50, next.Value.PageSize);
+    }
+
+    [Fact]
+    public async Task A_new_expense_the_server_does_not_take_leaves_the_trip_as_it_was()
+    {
+        var api = this.AddClient(r => r switch
+        {
+            _ when r == $"GET /api/resources/{R}" => """{"resourceName":"Bil 1"}""",
+            _ when r == $"GET /api/triplog/{R}/trip-entries/{T}" => $$"""{"id":"{{T}}","resourceId":"{{R}}","expenses":[]}""",
+            _ => null // the new expense is refused
+        });
+        var column = Render<ExpenseColumn>(p => p.Add(x => x.Context, new TripViewModel { Id = T, ResourceId = R }));
+
+        await column.InvokeAsync(() => column.Find("span[role=button]").Click());
+        column.WaitForElement("#create-expense-button").Click();
+        await column.InvokeAsync(() => column.Find("input").Change("Parkering"));
+        await column.Find("#save-expense-button").ClickAsync(new());
+
+        Assert.Contains(api.Calls, c => c.Request == $"POST /api/triplog/{R}/trip-entries/{T}/expenses");
+        Assert.False(Renderer.UnhandledException.IsCompleted);
+        Assert.Null(column.Instance.CurrentExpenseId);
+    }
+
+    [Fact]
+    public async Task A_file_uploaded_without_a_list_from_the_parent_can_be_removed()
+    {
+        var api = this.AddClient(r => r switch
+        {
+            _ when r == $"POST /api/resources/{R}/files" => $"\"{B}\"",
+            _ when r == $"DELETE /api/resources/{R}/files/{B}" => "",
+            _ => null
+        });
+        var upload = Render<MoremaFileUpload>(p => p.Add(x => x.ResourceId, R).Add(x => x.ShowFileList, true));
+
+        upload.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(InputFileContent.CreateFromText("bilag", "bilag.txt"));
+        await upload.InvokeAsync(() => upload.WaitForElement(".btn-close").Click());
+
+        await Client.Eventually(() => Assert.Contains(api.Calls, c => c.Request == $"DELETE /api/resources/{R}/files/{B}"));
     }
 }

@@ -7,6 +7,7 @@ using Pelravel.Web.Morema.Client.Services;
 using Pelravel.Web.Morema.Client.Services.DataAdaptor;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Services.Configuration;
 using Pelravel.Web.Morema.Services.DynamicConfiguration.Services.Settings;
+using BlazorApplicationInsights;
 using Syncfusion.Blazor;
 using Xunit;
 
@@ -25,6 +26,8 @@ public sealed class FakeApi(Func<string, object?>? answer = null) : HttpMessageH
     private const string Settings = "/api/configuration/settings/";
 
     public List<(string Request, string? Body)> Calls { get; } = [];
+    /// <summary>The addresses as sent, before unescaping.</summary>
+    public List<Uri> Sent { get; } = [];
     public Dictionary<string, string> Saved { get; } = [];
 
     public HttpClient Client() => new(this, false) { BaseAddress = new Uri("http://localhost/") };
@@ -36,7 +39,7 @@ public sealed class FakeApi(Func<string, object?>? answer = null) : HttpMessageH
         var uri = request.RequestUri!;
         var key = $"{request.Method} {Uri.UnescapeDataString(uri.Host == "localhost" ? uri.PathAndQuery : uri.AbsoluteUri)}";
         var body = request.Content is null ? null : await request.Content.ReadAsStringAsync(token);
-        lock (Calls) Calls.Add((key, body));
+        lock (Calls) { Calls.Add((key, body)); Sent.Add(uri); }
 
         object? result;
         if (uri.AbsolutePath.StartsWith(Settings))
@@ -77,6 +80,8 @@ public static class Client
         services.AddScoped(_ => api.Client());
         services.AddKeyedScoped("morema-api", (_, _) => api.Client());
         services.AddScoped<IAuthenticatedConfigurationService>(_ => new AuthenticatedConfigurationService(api.Client()));
+        services.AddScoped<IAnonymousConfigurationService>(_ => new AnonymousConfigurationService(api.Client()));
+        services.AddBlazorApplicationInsights();
         services.AddScoped(typeof(IDynamicUserSettings<>), typeof(DynamicUserSettings<>));
         services.AddScoped<IRegionService, RegionService>();
         services.AddScoped<ILocalizationService, LocalizationService>();

@@ -74,4 +74,38 @@ public class MapTests : BunitContext
         using var bitmap = SKBitmap.Decode(png.ToArray());
         Assert.NotEqual(SKColors.White, bitmap.GetPixel(200, 120)); // inside the balloon above the pin
     }
+
+    [Fact]
+    public void A_typeface_asked_for_by_family_is_fetched_from_the_host_or_made_by_the_caller()
+    {
+        using var source = SKFontManager.Default.FontFamilies.Select(SKTypeface.FromFamilyName).First(x => x.FamilyName != SKTypeface.Default.FamilyName);
+        using var data = source.OpenStream();
+        var font = new byte[data.Length];
+        data.Read(font, font.Length);
+        var api = this.AddClient(r => r == "GET /fonts/BebasNeue/BebasNeue-Regular.ttf" ? font : null);
+        var cache = new CustomFontLabelCache(api.Client());
+
+        Assert.Equal(source.FamilyName, cache.GetOrCreateTypeface(new Font { FontFamily = "BebasNeue" }, _ => SKTypeface.Default).FamilyName);
+
+        // A family the stream overload cannot read is left to the caller's factory.
+        var arial = new Font { FontFamily = "Arial" };
+        cache.GetOrCreateTypeface(arial, new MemoryStream());
+        Assert.Same(SKTypeface.Default, cache.GetOrCreateTypeface(arial, _ => SKTypeface.Default));
+    }
+
+    [Fact]
+    public async Task A_municipality_border_is_added_while_the_map_has_no_pins()
+    {
+        this.AddClient();
+        var rendered = Render<BaseMap>();
+        var map = rendered.Instance;
+        const string border = """
+            {"type":"FeatureCollection","features":[{"type":"Feature","properties":{"visueltcenter_x":10,"visueltcenter_y":56},
+              "geometry":{"type":"Polygon","coordinates":[[[10,56],[10.1,56],[10.1,56.1],[10,56]]]}}]}
+            """;
+
+        await rendered.InvokeAsync(() => map.AddFeatureLayer(border, "Aarhus"));
+
+        Assert.Contains(map.MapControl.Map.Layers, x => x.Name == "Aarhus");
+    }
 }

@@ -1,7 +1,12 @@
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using System.Globalization;
+using System.Security.Claims;
+using Microsoft.AspNetCore.Components.Authorization;
+using Pelravel.Web.Morema.Client.Components.Button;
 using Pelravel.Web.Morema.Client.Components.Map;
+using Pelravel.Web.Morema.Client.Components.Menu;
+using Pelravel.Web.Morema.Shared.Models;
 using Pelravel.Web.Morema.Client.Components.Map.MapSettings;
 using Pelravel.Web.Morema.Client.Services;
 using Pelravel.Web.Morema.Client.Views.Layout;
@@ -41,10 +46,14 @@ public class PageTests : BunitContext
     public async Task A_municipality_is_fetched_once_until_it_is_removed_from_the_active_filters()
     {
         const string border = "GET https://api.dataforsyningen.dk/kommuner?navn=Aarhus&format=geojson";
-        var api = this.AddClient(r => r == border ? """{"type":"FeatureCollection","features":[]}""" : null);
+        var down = true;
+        var api = this.AddClient(r => r == border && !down ? """{"type":"FeatureCollection","features":[]}""" : null);
         var added = new List<(List<string> Filters, string Json, string? Name)>();
         var filters = Render<MapFilters>(p => p.Add(x => x.OnLayerAdded, e => added.Add(e)));
 
+        // A failed fetch leaves the municipality to be picked again.
+        await Assert.ThrowsAsync<HttpRequestException>(() => filters.InvokeAsync(() => filters.Instance.AddLayer("Aarhus")));
+        down = false;
         await filters.InvokeAsync(() => filters.Instance.AddLayer("Aarhus"));
         await filters.InvokeAsync(() => filters.Instance.AddLayer("Aarhus"));
         Assert.Equal(("""{"type":"FeatureCollection","features":[]}""", "Aarhus"), (added.Single().Json, added.Single().Name));
@@ -53,7 +62,7 @@ public class PageTests : BunitContext
         added[0].Filters.Remove("Aarhus");
         await filters.InvokeAsync(() => filters.Instance.AddLayer("Aarhus"));
         Assert.Equal(2, added.Count);
-        Assert.Equal(2, api.Calls.Count(c => c.Request == border));
+        Assert.Equal(3, api.Calls.Count(c => c.Request == border));
     }
 
     [Fact]
@@ -75,6 +84,70 @@ public class PageTests : BunitContext
         await Client.Eventually(() => Assert.Equal(3, api.Calls.Count(c => c.Request.StartsWith("GET /api/resources/with-positions"))));
         var pins = map.FindComponent<BaseMap>().Instance.MapControl.Map.Layers.OfType<CustomPointLayer>().Single();
         Assert.Equal(["Bil 1", "Bil 3"], pins.Features.Values.Select(x => x.ResourcePositionResponse.Name).Order());
+    }
+
+    [Fact]
+    public async Task A_failed_timed_refresh_of_the_pins_is_tried_again_at_the_next_tick()
+    {
+        var refreshes = 0;
+        var api = this.AddClient(r => r.StartsWith("GET /api/resources/with-positions")
+            ? Interlocked.Increment(ref refreshes) == 1 ? """{"items":[],"currentPage":0,"pageSize":100,"totalItems":0}""" : null
+            : null);
+        var map = Render<MapPage>().FindComponent<Pelravel.Web.Morema.Client.Components.Map.Map>().Instance;
+        var field = typeof(Pelravel.Web.Morema.Client.Components.Map.Map).GetField("_timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        await Client.Eventually(() => Assert.NotNull(field.GetValue(map)));
+
+        // The refresh runs every 30 s; a shorter interval brings the failing ticks now.
+        ((System.Timers.Timer)field.GetValue(map)!).Interval = 20;
+
+        await Client.Eventually(() => Assert.True(refreshes >= 4));
+        map.Dispose();
+    }
+
+    [Fact]
+    public async Task A_second_marker_shows_the_skeleton_until_its_details_arrive()
+    {
+        var first = Guid.NewGuid();
+        this.AddClient(r => r.StartsWith($"POST /api/resources/{first}/") ? """{"make":"Toyota","model":"Yaris"}""" : """{"make":"Ford","model":"Focus"}""");
+        var panel = Render<ResourceMarkerInfo>();
+        panel.Instance.PositionResponse = new() { Id = first };
+        await panel.InvokeAsync(panel.Instance.InitializePopup);
+        Assert.Contains("Toyota Yaris", panel.Markup);
+
+        var show = JSInterop.SetupVoid("showCanvas");
+        panel.Instance.PositionResponse = new() { Id = Guid.NewGuid() };
+        var opening = panel.InvokeAsync(panel.Instance.InitializePopup);
+
+        Assert.DoesNotContain("Toyota Yaris", panel.Markup);
+        show.SetVoidResult();
+        await opening;
+        Assert.Contains("Ford Focus", panel.Markup);
+    }
+
+    [Fact]
+    public async Task The_menu_hands_on_its_submenu_once_the_signed_in_user_is_known()
+    {
+        this.AddClient(r => r.StartsWith("GET /api/configuration/categories/") ? """{"morema.web.logo":"media/logo.svg"}""" : null);
+        ComponentFactories.AddStub<CultureSelector>();
+        var user = new TaskCompletionSource<AuthenticationState>();
+        List<MenuItem>? submenu = null;
+        Render<CascadingValue<Task<AuthenticationState>>>(p => p.Add(x => x.Value, user.Task)
+            .AddChildContent<Menu>(m => m.Add(x => x.OnMenuChange, items => submenu = items)));
+
+        user.SetResult(new(new ClaimsPrincipal(new ClaimsIdentity([new Claim("name", "Ann Berg")], "test"))));
+
+        await Client.Eventually(() => Assert.Equal(["/map", "/resources"], submenu?.Select(x => x.RelativeLink.AbsolutePath)));
+        JSInterop.VerifyInvoke("initialize");
+    }
+
+    [Fact]
+    public void A_button_is_disabled_by_its_parent()
+    {
+        this.AddClient();
+
+        var button = Render<MoremaButton>(p => p.Add(x => x.Disabled, true).Add(x => x.Id, "save").Add(x => x.EventId, "save"));
+
+        Assert.True(button.Find("button#save").HasAttribute("disabled"));
     }
 
     [Theory]

@@ -19,7 +19,8 @@ public class ServiceTests : BunitContext
     {
         this.AddClient(r => r switch
         {
-            "GET /api/configuration/localization/da-dk/morema.web" => """{"morema.web.save":"Gem","morema.web.menu.items.resource.text":"Ressourcer","morema.web.close":"Luk"}""",
+            // A text without a value falls back to its key.
+            "GET /api/configuration/localization/da-dk/morema.web" => """{"morema.web.save":"Gem","morema.web.menu.items.resource.text":"Ressourcer","morema.web.close":"Luk","morema.web.blank":null}""",
             "GET /api/configuration/localization/da-dk/morema.shared" => """{"morema.shared.cancel":"Annuller","morema.shared.close":"Luk delt"}""",
             "GET /api/configuration/localization/da-dk/syncfusion.blazor" => """{"syncfusion.blazor.Grid_Search":"Søg"}""",
             // A key without its prefix fails the whole load.
@@ -29,8 +30,8 @@ public class ServiceTests : BunitContext
         var texts = this.Get<ILocalizationService>();
 
         await texts.UpdateAsync("da-dk");
-        Assert.Equal(["Gem", "Ressourcer", "Annuller", "Luk", "missing.key", "Søg"],
-            [texts["save"].Value, texts["menu.items.resource.text"].Value, texts["cancel"].Value, texts["close"].Value, texts["missing.key"].Value, texts.GetText("Grid_Search")]);
+        Assert.Equal(["Gem", "Ressourcer", "Annuller", "Luk", "missing.key", "Søg", "morema.web.blank"],
+            [texts["save"].Value, texts["menu.items.resource.text"].Value, texts["cancel"].Value, texts["close"].Value, texts["missing.key"].Value, texts.GetText("Grid_Search"), texts["blank"].Value]);
 
         await texts.UpdateAsync("en-gb");
         Assert.Equal("Gem", texts["save"].Value);
@@ -38,7 +39,7 @@ public class ServiceTests : BunitContext
 
     [Theory]
     [InlineData(true)]  // the expense's own files first, then the new ones, each once
-    [InlineData(false)] // an expense the trip does not hold: no files are sent
+    [InlineData(false)] // an expense the trip does not hold: only the new files are sent
     public async Task Updating_an_expense_merges_its_file_ids(bool onTrip)
     {
         var api = this.AddClient(_ => $$"""[{"expenseId":"{{E}}","title":"Parkering","amount":12.5,"blobIds":["{{A}}","{{B}}","{{C}}"]}]""");
@@ -50,22 +51,37 @@ public class ServiceTests : BunitContext
         Assert.Equal($"PATCH /api/triplog/{R}/trip-entries/{T}/expenses", request);
         var sent = JsonDocument.Parse(body!).RootElement;
         Assert.Equal(E, sent.GetProperty("expenseId").GetGuid());
-        Assert.Equal(onTrip ? [A, B, C] : [], sent.GetProperty("fileIds").EnumerateArray().Select(x => x.GetGuid()));
+        Assert.Equal(onTrip ? [A, B, C] : [B, C], sent.GetProperty("fileIds").EnumerateArray().Select(x => x.GetGuid()));
         Assert.Equal([A, B, C], Assert.Single(result!).BlobIds);
     }
 
     [Theory]
-    [InlineData(TripType.Commercial, "Business")]
-    [InlineData(TripType.Private, "Private")]
-    [InlineData(null, null)] // a trip type it cannot send: nothing is sent
-    public async Task Updating_a_trip_sends_its_type_by_name(TripType? type, string? sent)
+    [InlineData(TripType.Commercial, "Business", true)]
+    [InlineData(TripType.Private, "Private", false)] // the server rejects it: the caller is told
+    [InlineData(null, null, true)] // a trip type it cannot send: nothing is sent, and the caller is told
+    public async Task Updating_a_trip_sends_its_type_by_name(TripType? type, string? sent, bool accepted)
     {
-        var api = this.AddClient(_ => "{}");
+        var api = this.AddClient(_ => accepted ? "{}" : null);
 
-        await this.Get<ITripLogService>().UpdateTrip(new TripViewModel { Id = T, ResourceId = R, TripType = type, Comment = "Kunde" });
+        var update = () => this.Get<ITripLogService>().UpdateTrip(new TripViewModel { Id = T, ResourceId = R, TripType = type, Comment = "Kunde" });
 
+        if (accepted && sent is not null) await update();
+        else await Assert.ThrowsAnyAsync<Exception>(update);
         Assert.Equal(sent, api.Calls.Select(c => JsonDocument.Parse(c.Body!).RootElement.GetProperty("tripType").GetString()).SingleOrDefault());
         Assert.All(api.Calls, c => Assert.Equal($"PATCH /api/triplog/{R}/trip-entries/{T}", c.Request));
+    }
+
+    [Fact]
+    public async Task The_latest_trips_cover_the_whole_current_month()
+    {
+        var api = this.AddClient(_ => """{"items":[]}""");
+        var now = DateTime.UtcNow;
+        var start = new DateTime(now.Year, now.Month, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        await this.Get<ITripLogService>().GetTripLogLatest(R, 1, 20);
+
+        Assert.Equal($"GET /api/triplog/?resourceId={R}&startUtc={start:O}&endUtc={start.AddMonths(1).AddMilliseconds(-1):O}&skip=20&take=20",
+            Assert.Single(api.Calls).Request);
     }
 
     [Fact]

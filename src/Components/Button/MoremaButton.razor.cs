@@ -15,7 +15,7 @@ public partial class MoremaButton : ComponentBase
     [Parameter, EditorRequired] public string Id { get; set; } = null!;
     [Parameter] public EventCallback OnClickEvent { get; set; }
     [Parameter] public string CssClass { get; set; } = string.Empty;
-    public bool Disabled { get; set; }
+    [Parameter] public bool Disabled { get; set; }
 
     [Inject] private IApplicationInsights ApplicationInsights { get; set; } = null!;
 

@@ -136,8 +136,9 @@ public class MoremaFileUpload : ComponentBase
             });
         }
 
-        // Only the files of this event are passed on; the caller decides how to merge them into
-        // UploadedFiles.
+        // The new files join UploadedFiles (a list of its own when the parent gave none), so they
+        // can be removed; only the files of this event are passed on.
+        (UploadedFiles ??= []).AddRange(newFiles);
         await OnUploadDone.InvokeAsync(newFiles);
     }
 

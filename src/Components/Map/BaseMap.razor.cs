@@ -105,10 +105,11 @@ namespace Pelravel.Web.Morema.Client.Components.Map
                 easing: Easing.Linear);
 
             // The pins layer is moved to the end of the layer list so markers draw above the
-            // border layer just added; this assumes AddMarkers has already created the pins layer,
-            // otherwise First throws.
-            ILayer markerLayer = MapControl.Map.Layers.FindLayer(PinsLayerName).First();
-            MapControl.Map.Layers.Move(MapControl.Map.Layers.Count, markerLayer);
+            // border layer just added; without a pins layer (none loaded yet, or all removed by
+            // RemoveFeatureLayers) there is nothing to move.
+            ILayer? markerLayer = MapControl.Map.Layers.FindLayer(PinsLayerName).FirstOrDefault();
+            if (markerLayer != null)
+                MapControl.Map.Layers.Move(MapControl.Map.Layers.Count, markerLayer);
         }
 
         public async Task AddMarkers(List<ResourcePositionResponse> resourcePositions)
@@ -171,11 +172,9 @@ namespace Pelravel.Web.Morema.Client.Components.Map
             }
             else
             {
-                // The viewport centre is already in map coordinates, yet the Home action below
-                // still passes it through FromLonLat, the same as the lon/lat values from user
-                // settings.
-                coordX = MapControl.Map.Navigator.Viewport.CenterX;
-                coordY = MapControl.Map.Navigator.Viewport.CenterY;
+                // The viewport centre is in map coordinates, so it is turned back into lon/lat for
+                // the FromLonLat below, the same as the values from user settings.
+                (coordX, coordY) = SphericalMercator.ToLonLat(MapControl.Map.Navigator.Viewport.CenterX, MapControl.Map.Navigator.Viewport.CenterY);
             }
 
             // The start view (Mapsui 4's Home, run once when the viewport was first sized): the

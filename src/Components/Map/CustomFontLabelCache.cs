@@ -8,7 +8,7 @@ namespace Pelravel.Web.Morema.Client.Components.Map;
 /// Label cache that also caches typefaces, so the two bundled web fonts are fetched once and then
 /// reused by label rendering and by the rich text font mapper.
 /// </summary>
-public class CustomFontLabelCache
+public class CustomFontLabelCache(HttpClient? httpClient = null)
 {
     private readonly Dictionary<Font, object> _cacheTypeface = new Dictionary<Font, object>();
     private readonly Dictionary<(string Text, Font Font, Brush BackColor, Color ForeColor, float Opacity), IDrawableImage> _labelCache = new Dictionary<(string Text, Font Font, Brush BackColor, Color ForeColor, float Opacity), IDrawableImage>();
@@ -35,22 +35,23 @@ public class CustomFontLabelCache
         // Font compares by value.
         if (!_cacheTypeface.TryGetValue(font, out object? typeFace))
         {
-            var url = new HttpClient();
-            if (font.FontFamily == "BebasNeue")
+            // The fonts come from the host of the client that MapService hands in.
+            var url = httpClient;
+            // The download blocks on an async call because this interface method is
+            // synchronous; the browser cannot block, so there the caller's factory is used.
+            if (url != null && !OperatingSystem.IsBrowser() && font.FontFamily == "BebasNeue")
             {
-                // The download blocks on an async call because this interface method is
-                // synchronous.
                 using var stream =
                     url.GetStreamAsync(
-                            $"https://{url.BaseAddress}/fonts/BebasNeue/BebasNeue-Regular.ttf")
+                            $"{url.BaseAddress}fonts/BebasNeue/BebasNeue-Regular.ttf")
                         .ConfigureAwait(false).GetAwaiter().GetResult();
                 typeFace = SKTypeface.FromStream(stream);
             }
-            else if (font.FontFamily == "SourceSans")
+            else if (url != null && !OperatingSystem.IsBrowser() && font.FontFamily == "SourceSans")
             {
                 using var s = url
                     .GetStreamAsync(
-                        $"https://{url.BaseAddress}/fonts/SourceSans/SourceSans3-VariableFont_wght.ttf")
+                        $"{url.BaseAddress}fonts/SourceSans/SourceSans3-VariableFont_wght.ttf")
                     .ConfigureAwait(false).GetAwaiter().GetResult();
                 typeFace = SKTypeface.FromStream(s);
             }
@@ -64,7 +65,9 @@ public class CustomFontLabelCache
             _cacheTypeface[font] = typeFace;
         }
 
-        return (T)typeFace;
+        // A font the stream overload could not read is cached as a Font placeholder, which is no
+        // T: the caller's factory gives the typeface then.
+        return typeFace as T ?? createTypeFace(font);
     }
 
     public object GetOrCreateTypeface(Font font,

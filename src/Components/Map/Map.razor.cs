@@ -94,8 +94,13 @@ public class Map : ComponentBase, IDisposable
             // _refreshTime (30) seconds later.
             _timer = new Timer(TimeSpan.FromSeconds(_refreshTime).TotalMilliseconds);
             // The handler runs on a System.Timers thread, outside the component's render context,
-            // and AutoReset fires it every interval until Dispose.
-            _timer.Elapsed += async (sender, e) => { await GetPositions(); };
+            // and AutoReset fires it every interval until Dispose. A failed refresh is logged, as
+            // nothing awaits this handler, and the next tick tries again.
+            _timer.Elapsed += async (sender, e) =>
+            {
+                try { await GetPositions(); }
+                catch (Exception ex) { Logger.LogError(ex, "Refreshing the resource positions failed"); }
+            };
             _timer.AutoReset = true;
             _timer.Enabled = true;
         }

@@ -38,11 +38,11 @@ public partial class ResourceMarkerInfo : ComponentBase
     /// </summary>
     public async Task InitializePopup()
     {
-        // Re-renders once before the fields reset, so the panel briefly shows whatever was loaded
-        // last; the later calls are what show the skeleton.
-        this.StateHasChanged();
+        // The fields reset before the render, so the panel shows the skeleton, not the last
+        // marker's details, until the new ones arrive.
         IsDataReady = false;
         Info = null;
+        this.StateHasChanged();
 
         //Display the Offcanvas
         await JSRuntime.InvokeVoidAsync("showCanvas");

@@ -76,9 +76,8 @@ namespace Pelravel.Web.Morema.Client.Components.Menu
 
             this.selectedCulture = chosenCulture;
 
-            // CultureInfo inequality compares by reference here, so an equal culture in a separate
-            // instance still takes this path.
-            if (CultureInfo.CurrentCulture != this.selectedCulture.CultureInfo)
+            // Cultures compare by name, so picking the language already in use changes nothing.
+            if (!CultureInfo.CurrentCulture.Equals(this.selectedCulture.CultureInfo))
             {
                 // The choice goes into the user settings before the browser culture is set, so it
                 // survives the reload below.

@@ -19,6 +19,7 @@ namespace Pelravel.Web.Morema.Client.Components.Menu
         private Dictionary<String, List<MenuItem>>? MenuItems = null;
         private List<MenuItem>? CurrentSubMenuItems { get; set; } = null;
         private bool sidebarState = false;
+        private bool menuShown = false;
 
         private String? LogoSrc { get; set; } = null;
 
@@ -49,8 +50,11 @@ namespace Pelravel.Web.Morema.Client.Components.Menu
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender)
+            // The first render may come before OnInitializedAsync has built MenuItems (the
+            // authentication state still loading), so this waits for the first render with them.
+            if (!menuShown && MenuItems is not null)
             {
+                menuShown = true;
                 // This must be the same localized key used when building MenuItems, or the lookup
                 // in UpdateSubmenuItems fails.
                 var startingDash = Locale["menu.items.resource.text"];
@@ -59,7 +63,7 @@ namespace Pelravel.Web.Morema.Client.Components.Menu
                 await JSRuntime.InvokeVoidAsync("initialize", []);
                 // Passing firstRender as true skips navigation, so loading the page does not
                 // redirect to the map.
-                await UpdateSubmenuItems(startingDash, firstRender);
+                await UpdateSubmenuItems(startingDash, true);
             }
         }
 
@@ -118,7 +122,7 @@ namespace Pelravel.Web.Morema.Client.Components.Menu
             // Switching sections lands on that section's map item, falling back to "/map" when
             // none matches.
             if (!firstRender)
-                NavigationManager.NavigateTo(CurrentSubMenuItems.Find(x => x.Name == Locale["menu.items.resource.subitems.map.text"])?.RelativeLink.ToString() ?? "/map");
+                NavigationManager.NavigateTo(CurrentSubMenuItems.Find(x => x.Name == "menu.items.resource.subitems.map.text")?.RelativeLink.ToString() ?? "/map");
         }
 
         private void Logout()

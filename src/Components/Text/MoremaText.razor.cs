@@ -41,12 +41,11 @@ public class MoremaText : ComponentBase
     }
 
     /// <summary>
-    /// Initializes the component.
+    /// Sets the class from the parameters.
     /// </summary>
-    protected override void OnInitialized()
+    protected override void OnParametersSet()
     {
-        // The class is worked out once here, so a later change to TextType does not change the
-        // styling.
+        // The class is worked out on every parameter change, so a new TextType restyles the span.
         this.currentTextTypeClass = GetTextType(TextType);
     }
 

@@ -80,10 +80,10 @@ public class GenericQueryDataAdaptor : Syncfusion.Blazor.DataAdaptor
         {
             foreach (var search in dataManagerRequest.Search)
             {
-                // With no field list the search targets "*"; the key is wrapped in single quotes
-                // but not escaped or URL-encoded.
+                // With no field list the search targets "*"; the key is URL-encoded and wrapped in
+                // single quotes.
                 var fields = search.Fields?.Aggregate((a,b) => a + "," + b) ?? "*";
-                sb.Append($"&search={fields} {search.Operator} '{search.Key}'");
+                sb.Append($"&search={fields} {search.Operator} '{Uri.EscapeDataString(search.Key)}'");
             }
         }
 

@@ -54,6 +54,10 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
 
             foreach (var pair in results)
             {
+                // A null field keeps the model's default (null), which the view model maps below.
+                if (pair.Value is null)
+                    continue;
+
                 var value = GetType(pair.Value);
 
                 switch (pair.Key)
@@ -93,7 +97,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
 
                         throw new InvalidOperationException("The provided value is not a JSON string.");
                     case nameof(TripResponse.OriginAddress):
-                        model.OriginAddress = value as string ?? string.Empty;
+                        model.OriginAddress = pair.Value.ToString() ?? string.Empty;
                         break;
                     case nameof(TripResponse.Destination):
                         if (value is string destination)
@@ -111,7 +115,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
 
                         throw new InvalidOperationException("The provided value is not a JSON string.");
                     case nameof(TripResponse.DestinationAddress):
-                        model.DestinationAddress = value as string ?? string.Empty;
+                        model.DestinationAddress = pair.Value.ToString() ?? string.Empty;
                         break;
                     case nameof(TripResponse.Length):
                         model.Length = value as double? ?? 0;
@@ -122,7 +126,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
                         model.EmissionCo2 = value as double? ?? 0;
                         break;
                     case nameof(TripResponse.Comment):
-                        model.Comment = value as string ?? string.Empty;
+                        model.Comment = pair.Value.ToString() ?? string.Empty;
                         break;
                     // Only the exact names Private and Commercial are accepted; any other text
                     // throws.
@@ -267,7 +271,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
 
         if (dataManagerRequest.Search != null)
             foreach (var filter in dataManagerRequest.Search)
-                sb.Append($"&search={filter.Fields?.Aggregate((a,b) => a + "," + b) ?? "*"} {filter.Operator} '{filter.Key}'");
+                sb.Append($"&search={filter.Fields?.Aggregate((a,b) => a + "," + b) ?? "*"} {filter.Operator} '{Uri.EscapeDataString(filter.Key)}'");
 
         if (dataManagerRequest.Select != null)
             sb.Append($"&select={dataManagerRequest.Select.Aggregate((a, b) => a + "," + b)}");

@@ -239,7 +239,7 @@ public class VehicleColumnGridGenerator : IDataGridColumnGenerator
         {
             if (resourceModel is { Tabs: null or { Count: 0 } })
             {
-                return fields;
+                continue;
             }
 
             var visibleFields = resourceModel.Tabs

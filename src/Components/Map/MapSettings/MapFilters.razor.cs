@@ -79,10 +79,10 @@ namespace Pelravel.Web.Morema.Client.Components.Map.MapSettings
 
     function stayOpen() {
         var dropdownlist = document.getElementById('morema-filter-dropdown-list_popup');
-        dropdownlist.addEventListener('mouseenter', function () {
+        dropdownlist.onmouseenter = function () {
             transition.style.visibility = 'visible';
             transition.classList.add('transition-stay-open');
-        });
+        };
     }
 
     let isMouseOnElement = false;
@@ -118,15 +118,24 @@ namespace Pelravel.Web.Morema.Client.Components.Map.MapSettings
             if (currentFilter.Contains(city))
                 return;
 
-            // The name is recorded before the request is sent. If the request throws, the name
-            // stays in the list and later picks of it return early.
+            // The name is recorded before the request is sent, so a second pick meanwhile returns
+            // early. If the request throws, the name is dropped again so it can be picked anew.
             currentFilter.Add(city);
             // The municipality name is placed in the query string as given, with no encoding.
             string callURI = $"https://api.dataforsyningen.dk/kommuner?navn={city}&format=geojson";
 
             // The response is read as a raw JsonElement and passed on as text, so this component
             // never depends on the GeoJSON shape.
-            JsonElement content = await HttpClient.GetFromJsonAsync<JsonElement>(callURI);
+            JsonElement content;
+            try
+            {
+                content = await HttpClient.GetFromJsonAsync<JsonElement>(callURI);
+            }
+            catch
+            {
+                currentFilter.Remove(city);
+                throw;
+            }
             // The third value is the picked name, which the parent can use as the layer name.
             await OnLayerAdded.InvokeAsync((currentFilter, content.GetRawText(), city));
 
@@ -154,8 +163,7 @@ namespace Pelravel.Web.Morema.Client.Components.Map.MapSettings
             }
             else
             {
-                // Opening calls stayOpen, which attaches a mouseenter listener to the popup each
-                // time. Repeated opens add more listeners.
+                // Opening calls stayOpen, which sets the popup's one mouseenter handler.
                 isVisible = true;
                 await Dropdown.ShowPopupAsync();
                 await JSRuntime.InvokeVoidAsync("stayOpen");
@@ -169,8 +177,9 @@ namespace Pelravel.Web.Morema.Client.Components.Map.MapSettings
         /// <returns></returns>
         public async Task OnDropdownClose()
         {
-            // Runs when the dropdown closes by itself, for example after a selection. isVisible is
-            // not reset, so the next button click takes the closing branch first.
+            // Runs when the dropdown closes by itself, for example after a selection, so the next
+            // button click opens it again.
+            isVisible = false;
             await JSRuntime.InvokeVoidAsync("toggleDropdownIcon", DropdownIcon, false);
             await JSRuntime.InvokeVoidAsync("close");
         }

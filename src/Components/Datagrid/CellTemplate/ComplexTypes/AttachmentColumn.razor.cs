@@ -98,12 +98,11 @@ namespace Pelravel.Web.Morema.Client.Components.Datagrid.CellTemplate.ComplexTyp
 
         /// <summary>
         /// The service returns the updated trip. It replaces CurrentTrip so later removals see the
-        /// new attachment ids; the files join the upload control's list so they can be removed.
+        /// new attachment ids.
         /// </summary>
         private async Task AddAttachments(List<FileResource> files)
         {
             this.CurrentTrip = await this.TripLogService.AddTripAttachments(this.CurrentTrip, files);
-            this.Files?.AddRange(files);
         }
 
         private async Task AttachmentRemoved(List<FileResource> updatedFiles)

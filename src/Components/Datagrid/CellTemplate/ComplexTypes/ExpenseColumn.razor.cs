@@ -183,7 +183,7 @@ public partial class ExpenseColumn : GridCommandColumn
     {
         Files = files;
         // Both branches below overwrite this again from the returned expense, so this value only
-        // holds if the service call throws.
+        // holds if the service call throws or returns no list.
         CurrentExpenseId = expenseId is null ? null : (Guid)expenseId;
         List<TripExpense>? result;
 
@@ -194,15 +194,16 @@ public partial class ExpenseColumn : GridCommandColumn
             result = await TripLogService.AddTripExpense(CurrentTrip, files, amount, title);
             // A new expense is recognised as the one entry in the returned list whose id is not
             // yet in CurrentTrip.Expenses, so this must run before CurrentTrip.Expenses is
-            // replaced below; First throws if no such entry exists.
+            // replaced below; First throws if no such entry exists. A failed call gives no list and
+            // leaves the ids as they were.
             CurrentExpense = result?.First(x => !CurrentTrip.Expenses.Exists(y => y.ExpenseId == x.ExpenseId));
-            CurrentExpenseId = CurrentExpense.ExpenseId;
+            CurrentExpenseId = CurrentExpense?.ExpenseId ?? CurrentExpenseId;
         }
         else
         {
             result = await TripLogService.UpdateTripExpense(CurrentTrip, files, amount, title, (Guid)expenseId);
             CurrentExpense = result?.First(x => x.ExpenseId == expenseId);
-            CurrentExpenseId = CurrentExpense.ExpenseId;
+            CurrentExpenseId = CurrentExpense?.ExpenseId ?? CurrentExpenseId;
         }
 
         // The trip's expense list is only replaced by a non-empty result, so a null or empty
@@ -230,13 +231,13 @@ public partial class ExpenseColumn : GridCommandColumn
             // Same rule as in UpdateExpenses: the new expense is the returned entry absent from
             // CurrentTrip.Expenses, so this lookup has to happen before the list is replaced.
             CurrentExpense = result?.First(x => !CurrentTrip.Expenses.Exists(y => y.ExpenseId == x.ExpenseId));
-            CurrentExpenseId = CurrentExpense.ExpenseId;
+            CurrentExpenseId = CurrentExpense?.ExpenseId ?? CurrentExpenseId;
         }
         else
         {
             result = await TripLogService.UpdateTripExpense(CurrentTrip, Files, ExpenseInput.Value,  ExpenseTitle.TextValue, (Guid)CurrentExpenseId);
             CurrentExpense = result?.First(x => x.ExpenseId == CurrentExpenseId);
-            CurrentExpenseId = CurrentExpense.ExpenseId;
+            CurrentExpenseId = CurrentExpense?.ExpenseId ?? CurrentExpenseId;
         }
 
         if (result != null && result.Count > 0)
