@@ -96,7 +96,7 @@ public class MapTests : BunitContext
     [Fact]
     public async Task A_municipality_border_is_added_while_the_map_has_no_pins()
     {
-        this.AddClient();
+        this.AddClient(_ => Array.Empty<byte>());
         var rendered = Render<BaseMap>();
         var map = rendered.Instance;
         const string border = """

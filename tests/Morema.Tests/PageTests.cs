@@ -76,6 +76,7 @@ public class PageTests : BunitContext
             "GET /api/resources/with-positions?page=1&pageSize=100" => $$"""{"items":[{{Pin(3, at)}}],"currentPage":1,"pageSize":100,"totalItems":150}""",
             _ when r.StartsWith("GET /api/resources/with-positions") => """{"items":[],"currentPage":2,"pageSize":100,"totalItems":150}""",
             "GET /media/car-pin-hover.svg" => "<svg/>",
+            _ when r.StartsWith("GET /fonts/") => Array.Empty<byte>(),
             _ => null
         });
 
@@ -90,9 +91,9 @@ public class PageTests : BunitContext
     public async Task A_failed_timed_refresh_of_the_pins_is_tried_again_at_the_next_tick()
     {
         var refreshes = 0;
-        var api = this.AddClient(r => r.StartsWith("GET /api/resources/with-positions")
+        this.AddClient(r => r.StartsWith("GET /api/resources/with-positions")
             ? Interlocked.Increment(ref refreshes) == 1 ? """{"items":[],"currentPage":0,"pageSize":100,"totalItems":0}""" : null
-            : null);
+            : r.StartsWith("GET /fonts/") ? (object)Array.Empty<byte>() : null);
         var map = Render<MapPage>().FindComponent<Pelravel.Web.Morema.Client.Components.Map.Map>().Instance;
         var field = typeof(Pelravel.Web.Morema.Client.Components.Map.Map).GetField("_timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
         await Client.Eventually(() => Assert.NotNull(field.GetValue(map)));
