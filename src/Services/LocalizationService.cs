@@ -43,8 +43,14 @@ namespace Pelravel.Web.Morema.Client.Services
         /// <summary>
         /// The text with the arguments put into its placeholders.
         /// </summary>
-        public LocalizedString this[string name, params object[] arguments] =>
-            new(name, string.Format(GetString(name).Value, arguments), GetString(name).ResourceNotFound);
+        public LocalizedString this[string name, params object[] arguments]
+        {
+            get
+            {
+                var text = GetString(name);
+                return new(name, string.Format(text.Value, arguments), text.ResourceNotFound);
+            }
+        }
 
         public IEnumerable<LocalizedString> GetAllStrings(bool includeParentCultures) => _localizedStrings;
 

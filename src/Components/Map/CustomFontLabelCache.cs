@@ -35,11 +35,11 @@ public class CustomFontLabelCache(HttpClient? httpClient = null)
         // Font compares by value.
         if (!_cacheTypeface.TryGetValue(font, out object? typeFace))
         {
-            // The fonts come from the host of the client that MapService hands in.
-            var url = httpClient;
-            // The download blocks on an async call because this interface method is
-            // synchronous; the browser cannot block, so there the caller's factory is used.
-            if (url != null && !OperatingSystem.IsBrowser() && font.FontFamily == "BebasNeue")
+            // The fonts come from the host of the client that MapService hands in. The download
+            // blocks on an async call because this interface method is synchronous; the browser
+            // cannot block, so there the caller's factory is used.
+            var url = OperatingSystem.IsBrowser() ? null : httpClient;
+            if (url != null && font.FontFamily == "BebasNeue")
             {
                 using var stream =
                     url.GetStreamAsync(
@@ -47,7 +47,7 @@ public class CustomFontLabelCache(HttpClient? httpClient = null)
                         .ConfigureAwait(false).GetAwaiter().GetResult();
                 typeFace = SKTypeface.FromStream(stream);
             }
-            else if (url != null && !OperatingSystem.IsBrowser() && font.FontFamily == "SourceSans")
+            else if (url != null && font.FontFamily == "SourceSans")
             {
                 using var s = url
                     .GetStreamAsync(
