@@ -18,10 +18,10 @@ public class MoremaPillBadge : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<SfMessage>(0);
-        __builder.AddComponentParameter(1, "Severity", (object)MessageSeverity.Info);
+        __builder.AddComponentParameter(1, "Severity", MessageSeverity.Info);
         __builder.AddAttribute(2, "ChildContent", (RenderFragment)(__builder2 =>
         {
-            __builder2.AddContent(3, (object)this.Value);
+            __builder2.AddContent(3, this.Value);
         }));
         __builder.CloseComponent();
     }

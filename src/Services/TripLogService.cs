@@ -44,12 +44,10 @@ public class TripLogService : ITripLogService
         // The period covers the current UTC month, not the local one: in March, start is 1 March
         // 00:00:00.000 and end is 31 March 23:59:59.999, so the whole last day is inside.
         var monthStart = new DateTime(now.Year, now.Month, 1, 0, 0, 0, DateTimeKind.Utc);
-        var res = await GetTripsOverTime(resourceId, 
+        return await GetTripsOverTime(resourceId, 
             monthStart, 
             monthStart.AddMonths(1).AddMilliseconds(-1),
             skip, take);
-        
-        return res;
     }
 
     public async Task<Page?> GetTripsOverTime(Guid resourceId, DateTime? startUtc, DateTime? endUtc, int? skip, int? take)
@@ -95,10 +93,8 @@ public class TripLogService : ITripLogService
     public async Task<List<List<Point>>> GetTripRoute(Guid resourceId, Guid tripId)
     {
         var query = $"{resourceId}/trip-entries/{tripId}/route";
-        var data = await _httpClient.GetFromJsonAsync<List<List<Point>>>(
+        return await _httpClient.GetFromJsonAsync<List<List<Point>>>(
             $"api/triplog/{query}", _options);
-
-        return data;
     }
 
     public async Task UpdateTrip(TripViewModel trip)
@@ -196,7 +192,7 @@ public class TripLogService : ITripLogService
                 
                 // Existing blob ids come first and new file ids after, then duplicates are
                 // dropped, so re-sending a file already on the expense does not attach it twice.
-                fileIds = foundFileIds.Cast<Guid>().ToArray();
+                fileIds = foundFileIds.ToArray();
             } 
             
             // When the expense is not on the view model, this falls back to the new files alone, or

@@ -93,7 +93,7 @@ public class PageTests : BunitContext
         var refreshes = 0;
         this.AddClient(r => r.StartsWith("GET /api/resources/with-positions")
             ? Interlocked.Increment(ref refreshes) == 1 ? """{"items":[],"currentPage":0,"pageSize":100,"totalItems":0}""" : null
-            : r.StartsWith("GET /fonts/") ? (object)Array.Empty<byte>() : null);
+            : r.StartsWith("GET /fonts/") ? Array.Empty<byte>() : null);
         var map = Render<MapPage>().FindComponent<Pelravel.Web.Morema.Client.Components.Map.Map>().Instance;
         var field = typeof(Pelravel.Web.Morema.Client.Components.Map.Map).GetField("_timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
         await Client.Eventually(() => Assert.NotNull(field.GetValue(map)));

@@ -55,7 +55,7 @@ namespace Pelravel.Web.Morema.Client.Components.Calendars
                 {
                     __builder3.OpenComponent<ScheduleResource<T, T>>(10);
                     // The same DataSource feeds both the resource list and the event settings.
-                    __builder3.AddComponentParameter(11, "DataSource", (System.Collections.Generic.IEnumerable<T>)DataSource);
+                    __builder3.AddComponentParameter(11, "DataSource", DataSource);
                     __builder3.CloseComponent();
                 }
                 ));

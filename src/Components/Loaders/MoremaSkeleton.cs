@@ -11,8 +11,8 @@ public class MoremaSkeleton : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<SfSkeleton>(0);
-        __builder.AddComponentParameter(1, "Height", (object)"100%");
-        __builder.AddComponentParameter(2, "Shape", (object)SkeletonType.Rectangle);
+        __builder.AddComponentParameter(1, "Height", "100%");
+        __builder.AddComponentParameter(2, "Shape", SkeletonType.Rectangle);
         __builder.CloseComponent();
     }
 }

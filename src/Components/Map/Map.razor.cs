@@ -155,7 +155,6 @@ public class Map : ComponentBase, IDisposable
                 // BaseMap.AddMarkers.
                 var positionsResult = result.Items
                     .Where(x => x.Position != Point.Empty)
-                    .Select(x => x)
                     .ToList();
                 await BaseMap.AddMarkers(positionsResult);
                 // Stops when CurrentPage equals the page count. For example, 250 items with a page

@@ -56,7 +56,6 @@ public partial class ResourceMarkerInfo : ComponentBase
         else
         {
             var resourceFieldKeys = DynamicResourceSettings.Value.ResourceFieldKeys;
-            resourceFieldKeys ??= null;
 
             // Only this await leaves the panel in its loading state; if it throws, IsDataReady
             // stays false.

@@ -48,7 +48,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
 
         foreach (var item in response!.Items)
         {
-            var results = item.Select(x => x).ToList();
+            var results = item.ToList();
             var model = new TripResponse();
 
 
@@ -88,8 +88,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
                             var enumeratePairs = coordinates.EnumerateArray();
                             var x = enumeratePairs.MoveNext() ? enumeratePairs.Current.GetDouble() : 0;
                             var y = enumeratePairs.MoveNext() ? enumeratePairs.Current.GetDouble() : 0;
-                            var point = new Point(x, y);
-                            model.Origin = new Pelravel.Services.MoremaWebApi.Client.Models.Point() { X = point.X, Y = point.Y};
+                            model.Origin = new Pelravel.Services.MoremaWebApi.Client.Models.Point() { X = x, Y = y };
                             // continue goes on to the next field of this record, just as break
                             // would.
                             continue;
@@ -108,8 +107,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
                             var enumeratePairs = coordinates.EnumerateArray();
                             var x = enumeratePairs.MoveNext() ? enumeratePairs.Current.GetDouble() : 0;
                             var y = enumeratePairs.MoveNext() ? enumeratePairs.Current.GetDouble() : 0;
-                            var point = new Point(x, y);
-                            model.Destination = new Pelravel.Services.MoremaWebApi.Client.Models.Point() { X = point.X, Y = point.Y };
+                            model.Destination = new Pelravel.Services.MoremaWebApi.Client.Models.Point() { X = x, Y = y };
                             continue;
                         }
 
@@ -144,8 +142,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
                         if (value is string expenses)
                         {
                             using JsonDocument doc = JsonDocument.Parse(expenses);
-                            var list = JsonSerializer.Deserialize<List<TripExpenseResponse>>(doc);
-                            model.Expenses = list;
+                            model.Expenses = JsonSerializer.Deserialize<List<TripExpenseResponse>>(doc);
                             continue;
                         }
                         break;
@@ -153,8 +150,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
                         if (value is string attachments)
                         {
                             using JsonDocument doc = JsonDocument.Parse(attachments);
-                            var list = JsonSerializer.Deserialize<List<TripAttachmentResponse>>(doc);
-                            model.Attachments = list;
+                            model.Attachments = JsonSerializer.Deserialize<List<TripAttachmentResponse>>(doc);
                             continue;
                         }
                         break;

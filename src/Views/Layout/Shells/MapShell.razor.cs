@@ -38,7 +38,7 @@ public class MapShell : ComponentBase
         __builder.OpenComponent<global::Pelravel.Web.Morema.Client.Components.Menu.Menu>(4);
         // Menu raises the chosen item's children; storing them and letting the callback re-render
         // passes them to SubMenu below.
-        __builder.AddComponentParameter(5, "OnMenuChange", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::System.Collections.Generic.List<global::Pelravel.Web.Morema.Shared.Models.MenuItem>>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::System.Collections.Generic.List<global::Pelravel.Web.Morema.Shared.Models.MenuItem>>(this, new global::System.Action<global::System.Collections.Generic.List<global::Pelravel.Web.Morema.Shared.Models.MenuItem>>((e) => { UpdateSubmenu(e); }))));
+        __builder.AddComponentParameter(5, "OnMenuChange", EventCallback.Factory.Create<List<MenuItem>>(this, UpdateSubmenu));
         __builder.CloseComponent();
         __builder.AddMarkupContent(6, "\n\n    ");
         __builder.OpenElement(7, "div");
@@ -50,7 +50,7 @@ public class MapShell : ComponentBase
         __builder.AddAttribute(13, "class", "shadow submenu-container");
         __builder.AddAttribute(14, "b-r6o5k3ne2w");
         __builder.OpenComponent<global::Pelravel.Web.Morema.Client.Components.Menu.SubMenu>(15);
-        __builder.AddComponentParameter(16, "SubMenuItems", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.List<global::Pelravel.Web.Morema.Shared.Models.MenuItem>>(CurrentSubmenuItems));
+        __builder.AddComponentParameter(16, "SubMenuItems", CurrentSubmenuItems);
         __builder.CloseComponent();
         __builder.CloseElement();
         __builder.AddMarkupContent(17, "\n\n        ");

@@ -249,7 +249,7 @@ public class Resource : ComponentBase
         builder.OpenComponent<MoremaDropdown<int>>(12);
         // The grid below reads StartUtc and EndUtc, set for the preselected month and again for
         // each month picked through the dropdown callback.
-        builder.AddComponentParameter(13, "InitialValue", (KeyValuePair<string, int>?)SelectedMonth);
+        builder.AddComponentParameter(13, "InitialValue", SelectedMonth);
         builder.AddComponentParameter(14, "OnValueChangedCallback", EventCallback.Factory.Create<KeyValuePair<string, int>>(this, LoadTrips));
         builder.AddComponentParameter(15, "DataSource", _monthsInAYear);
         builder.AddComponentParameter(16, "PlaceholderText", (string)LocalizationService["select.month"]);
@@ -264,9 +264,9 @@ public class Resource : ComponentBase
         builder.AddAttribute(22, "class", "e-dddata");
         builder.OpenComponent<MoremaGrid>(23);
         builder.AddComponentParameter(24, "ResourceType", "triplog");
-        builder.AddComponentParameter(25, "ResourceId", (Guid?)ResourceId);
-        builder.AddComponentParameter(26, "StartDateTime", (DateTime?)StartUtc);
-        builder.AddComponentParameter(27, "EndDateTime", (DateTime?)EndUtc);
+        builder.AddComponentParameter(25, "ResourceId", ResourceId);
+        builder.AddComponentParameter(26, "StartDateTime", StartUtc);
+        builder.AddComponentParameter(27, "EndDateTime", EndUtc);
         builder.AddComponentReferenceCapture(28, value => TriplogGrid = (MoremaGrid)value);
         builder.CloseComponent();
         builder.CloseElement();

@@ -96,7 +96,7 @@ namespace Pelravel.Web.Morema.Client.Components.Datagrid.CellTemplate.ComplexTyp
             };
 
             builder.OpenComponent<MoremaDialog>(6);
-            builder.AddComponentParameter(7, "InitialDialogStateOpen", (bool?)false);
+            builder.AddComponentParameter(7, "InitialDialogStateOpen", false);
             builder.AddComponentParameter(8, "OnDialogClosed", EventCallback.Factory.Create(this, this.HideDialog));
             builder.AddAttribute(9, "MoremaDialogHeaderContent", headerContent);
             builder.AddAttribute(11, "MoremaDialogBodyContent", bodyContent);

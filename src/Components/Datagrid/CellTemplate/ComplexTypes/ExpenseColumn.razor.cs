@@ -184,7 +184,7 @@ public partial class ExpenseColumn : GridCommandColumn
         Files = files;
         // Both branches below overwrite this again from the returned expense, so this value only
         // holds if the service call throws or returns no list.
-        CurrentExpenseId = expenseId is null ? null : (Guid)expenseId;
+        CurrentExpenseId = expenseId;
         List<TripExpense>? result;
 
         // Without a selected expense or an id the change is treated as a new expense, even when

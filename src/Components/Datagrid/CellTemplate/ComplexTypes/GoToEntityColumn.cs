@@ -18,8 +18,8 @@ namespace Pelravel.Web.Morema.Client.Components.Datagrid.CellTemplate.ComplexTyp
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             __builder.OpenComponent<SfIcon>(0);
-            __builder.AddComponentParameter(1, "Name", (object)((IconName)(197)));
-            __builder.AddComponentParameter(2, "onclick", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, this.Navigate));
+            __builder.AddComponentParameter(1, "Name", (IconName)197);
+            __builder.AddComponentParameter(2, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.Navigate));
             __builder.CloseComponent();
         }
         private void Navigate()

@@ -111,7 +111,7 @@ namespace Pelravel.Web.Morema.Client.Components.Datagrid.CellTemplate.ComplexTyp
             __builder.OpenComponent<MoremaDialog>(6);
             // The dialog starts closed; OpenDialog and HideDialog drive visibility through the
             // captured reference.
-            __builder.AddComponentParameter(7, "InitialDialogStateOpen", (bool?)false);
+            __builder.AddComponentParameter(7, "InitialDialogStateOpen", false);
             __builder.AddComponentParameter(8, "OnDialogClosed", EventCallback.Factory.Create(this, HideDialog));
             __builder.AddAttribute(9, "MoremaDialogHeaderContent", (RenderFragment)(header =>
             {
@@ -223,9 +223,9 @@ namespace Pelravel.Web.Morema.Client.Components.Datagrid.CellTemplate.ComplexTyp
                 body.CloseComponent();
                 body.AddMarkupContent(53, "\n                            &nbsp;\n                            ");
                 body.OpenComponent<MoremaOutputTimeDuration>(54);
-                // Unlike the surrounding null-conditional accesses, this cast runs directly; the
-                // enclosing null check keeps it from failing.
-                body.AddComponentParameter(55, "Value", (TimeSpan?)CurrentTrip.Duration);
+                // Unlike the surrounding null-conditional accesses, CurrentTrip is read directly
+                // here; the enclosing null check keeps it from failing.
+                body.AddComponentParameter(55, "Value", CurrentTrip.Duration);
                 body.CloseComponent();
                 body.CloseElement();
                 body.AddMarkupContent(56, "\n\n                        ");
@@ -245,7 +245,7 @@ namespace Pelravel.Web.Morema.Client.Components.Datagrid.CellTemplate.ComplexTyp
                 // 12.345, and three significant digits show it as 12.3; a null Length stays null.
                 double? distanceInKm = CurrentTrip?.Length / 1000;
                 body.AddComponentParameter(65, "Value", distanceInKm);
-                body.AddComponentParameter(66, "SignificantDigits", (int?)3);
+                body.AddComponentParameter(66, "SignificantDigits", 3);
                 body.CloseComponent();
                 body.AddMarkupContent(67, " km\n\n                        ");
                 body.CloseElement();
