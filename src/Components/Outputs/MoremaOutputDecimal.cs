@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Pelravel.Web.Morema.Client.Consts;
 
 namespace Pelravel.Web.Morema.Client.Components.Outputs;
 /// <summary>
@@ -17,7 +18,7 @@ public class MoremaOutputDecimal : ComponentBase
         builder.OpenElement(0, "span");
         // A null Value shows 0, and 2.34567 shows 2.346. Math.Round throws unless the digit count
         // is within 0 to 15.
-        builder.AddContent(1, Math.Round(Value.GetValueOrDefault(), SignificantDigits.GetValueOrDefault(3)));
+        builder.AddContent(1, Math.Round(Value.GetValueOrDefault(), SignificantDigits.GetValueOrDefault(DisplayFormats.SignificantDigits)));
         builder.CloseElement();
     }
 }

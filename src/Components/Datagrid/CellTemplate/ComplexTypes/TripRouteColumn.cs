@@ -7,6 +7,7 @@ using Pelravel.Web.Morema.Client.Components.Dialogs;
 using Pelravel.Web.Morema.Client.Components.Map;
 using Pelravel.Web.Morema.Client.Components.Outputs;
 using Pelravel.Web.Morema.Client.Components.Text;
+using Pelravel.Web.Morema.Client.Consts;
 using Pelravel.Web.Morema.Client.Services;
 using Pelravel.Web.Morema.Shared.Models;
 using Pelravel.Web.Morema.Shared.ViewModels;
@@ -245,7 +246,7 @@ namespace Pelravel.Web.Morema.Client.Components.Datagrid.CellTemplate.ComplexTyp
                 // 12.345, and three significant digits show it as 12.3; a null Length stays null.
                 double? distanceInKm = CurrentTrip?.Length / 1000;
                 body.AddComponentParameter(65, "Value", distanceInKm);
-                body.AddComponentParameter(66, "SignificantDigits", 3);
+                body.AddComponentParameter(66, "SignificantDigits", DisplayFormats.SignificantDigits);
                 body.CloseComponent();
                 body.AddMarkupContent(67, " km\n\n                        ");
                 body.CloseElement();

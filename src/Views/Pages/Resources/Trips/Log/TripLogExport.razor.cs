@@ -9,6 +9,7 @@ using Pelravel.Web.Morema.Client.Components.Dialogs;
 using Pelravel.Web.Morema.Client.Components.Map;
 using Pelravel.Web.Morema.Client.Components.Outputs;
 using Pelravel.Web.Morema.Client.Components.Text;
+using Pelravel.Web.Morema.Client.Consts;
 using Microsoft.JSInterop;
 using NetTopologySuite.Geometries;
 
@@ -179,7 +180,7 @@ public class TripLogExport : ComponentBase
             // Divides by 1000 to match the " km" suffix added after this component. The ?. yields
             // null instead of throwing when CurrentTrip is null.
             builder.AddComponentParameter(56, "Value", CurrentTrip?.Length / 1000);
-            builder.AddComponentParameter(57, "SignificantDigits", 3);
+            builder.AddComponentParameter(57, "SignificantDigits", DisplayFormats.SignificantDigits);
             builder.CloseComponent();
             builder.AddMarkupContent(58, " km\n\n                    ");
             builder.CloseElement();
