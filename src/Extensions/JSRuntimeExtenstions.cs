@@ -12,7 +12,7 @@ public static class JSRuntimeExtenstions
     /// </summary>
     public static async Task<T> InvokeWithRetryAsync<T>(this IJSRuntime runtime, string identifier, params object[] args)
     {
-        int retires = 0;
+        int retries = 0;
         while (true)
         {
             try
@@ -21,10 +21,10 @@ public static class JSRuntimeExtenstions
             }
             catch
             {
-                retires++;
-                if (retires > 3)
+                retries++;
+                if (retries > 3)
                     throw;
-                await Task.Delay(retires * 50);
+                await Task.Delay(retries * 50);
             }
         }
     }

@@ -131,9 +131,9 @@ public class TripLogService : ITripLogService
             
             var query = $"{trip.ResourceId}/trip-entries/{trip.Id}";
             
-            var resposne = await _httpClient.PatchAsJsonAsync($"api/triplog/{query}", req, _options);
+            var response = await _httpClient.PatchAsJsonAsync($"api/triplog/{query}", req, _options);
             // A failed status is logged and thrown on, so callers know the update did not happen.
-            resposne.EnsureSuccessStatusCode();
+            response.EnsureSuccessStatusCode();
         }
         catch (Exception ex)
         {
@@ -155,10 +155,10 @@ public class TripLogService : ITripLogService
             
             var query = $"{trip.ResourceId}/trip-entries/{trip.Id}/expenses";
             
-            var resposne = await _httpClient.PostAsJsonAsync($"api/triplog/{query}", req, _options);
+            var response = await _httpClient.PostAsJsonAsync($"api/triplog/{query}", req, _options);
             // The status code is not checked; an error body that does not parse as an expense
             // array throws, is logged below and ends as null.
-            var json = await resposne.Content.ReadAsStringAsync();
+            var json = await response.Content.ReadAsStringAsync();
             
             var expenses = JsonSerializer.Deserialize<TripExpenseResponse[]>(json, _options);
 
@@ -214,8 +214,8 @@ public class TripLogService : ITripLogService
 
             var query = $"{trip.ResourceId}/trip-entries/{trip.Id}/expenses";
             
-            var resposne = await _httpClient.PatchAsJsonAsync($"api/triplog/{query}", req, _options);
-            var json = await resposne.Content.ReadAsStringAsync();
+            var response = await _httpClient.PatchAsJsonAsync($"api/triplog/{query}", req, _options);
+            var json = await response.Content.ReadAsStringAsync();
             
             var expenses = JsonSerializer.Deserialize<TripExpenseResponse[]>(json, _options);
 
@@ -239,8 +239,8 @@ public class TripLogService : ITripLogService
         {
             var query = $"{trip.ResourceId}/trip-entries/{trip.Id}/expenses/{expenseId}";
             
-            var resposne = await _httpClient.DeleteAsync($"api/triplog/{query}");
-            var json = await resposne.Content.ReadAsStringAsync();
+            var response = await _httpClient.DeleteAsync($"api/triplog/{query}");
+            var json = await response.Content.ReadAsStringAsync();
             
             var expenses = JsonSerializer.Deserialize<TripExpenseResponse[]>(json, _options);
 
@@ -278,8 +278,8 @@ public class TripLogService : ITripLogService
         
             var query = $"{trip.ResourceId}/trip-entries/{trip.Id}/attachments";
             
-            var resposne = await _httpClient.PostAsJsonAsync($"api/triplog/{query}", req, _options);
-            var json = await resposne.Content.ReadAsStringAsync();
+            var response = await _httpClient.PostAsJsonAsync($"api/triplog/{query}", req, _options);
+            var json = await response.Content.ReadAsStringAsync();
             
             var attachments = JsonSerializer.Deserialize<TripAttachmentResponse[]>(json, _options);
 
@@ -306,8 +306,8 @@ public class TripLogService : ITripLogService
         {
             var query = $"{trip.ResourceId}/trip-entries/{trip.Id}/attachments/{attachmentId}";
             
-            var resposne = await _httpClient.DeleteAsync($"api/triplog/{query}");
-            var json = await resposne.Content.ReadAsStringAsync();
+            var response = await _httpClient.DeleteAsync($"api/triplog/{query}");
+            var json = await response.Content.ReadAsStringAsync();
             
             var attachments = JsonSerializer.Deserialize<TripAttachmentResponse[]>(json, _options);
 

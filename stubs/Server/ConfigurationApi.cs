@@ -28,7 +28,7 @@ public static class ConfigurationApi
 
         app.MapGet(ConfigurationApiRoutes.Localization, (string culture, string prefix) =>
         {
-            var index = Culture(culture);
+            var index = CultureIndex(culture);
             return index < 0
                 ? Results.NotFound()
                 : Results.Json((Texts[prefix] as JsonObject ?? []).ToDictionary(p => $"{prefix}.{p.Key}", p => Text(p.Value, index)));
@@ -53,11 +53,11 @@ public static class ConfigurationApi
     public static string Text(HttpRequest r, string key)
     {
         var settings = SavedSettings.TryGetValue($"{Authority.UserId(r)}/UserSettings", out var saved) ? saved : Defaults["UserSettings"];
-        var index = Math.Max(Culture(settings?["selectedLanguage"]?.ToString() ?? ""), 0);
+        var index = Math.Max(CultureIndex(settings?["selectedLanguage"]?.ToString() ?? ""), 0);
         return Texts["morema.web"]?[key] is { } value ? Text(value, index) : key;
     }
 
-    private static int Culture(string culture) =>
+    private static int CultureIndex(string culture) =>
         Texts["cultures"]!.AsArray().Select(c => c!.ToString()).ToList().IndexOf(culture.ToLowerInvariant());
 
     // A text is either one string for every culture or an array with one per culture.

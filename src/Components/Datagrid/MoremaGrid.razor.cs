@@ -224,10 +224,10 @@ public partial class MoremaGrid : ComponentBase, IDisposable
 
     private async Task<ContainerSize> GetContainerSize(string containerId)
     {
-        var retires = 0;
+        var retries = 0;
         ContainerSize result;
-        // Up to four calls can fail and be retried, with waits of 50, 100 and 150 ms between them;
-        // the fifth failure is rethrown to the caller. This lets the size lookup ride out the
+        // Up to four calls are made, with waits of 50, 100 and 150 ms between them; the fourth
+        // failure is rethrown to the caller. This lets the size lookup ride out the
         // container element not being in the page yet.
         while (true)
         {
@@ -240,12 +240,12 @@ public partial class MoremaGrid : ComponentBase, IDisposable
             }
             catch
             {
-                retires += 1;
-                if (retires > 3)
+                retries += 1;
+                if (retries > 3)
                 {
                     throw;
                 }
-                await Task.Delay(retires * 50);
+                await Task.Delay(retries * 50);
             }
         }
         return result;

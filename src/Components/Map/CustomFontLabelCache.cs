@@ -38,20 +38,20 @@ public class CustomFontLabelCache(HttpClient? httpClient = null)
             // The fonts come from the host of the client that MapService hands in. The download
             // blocks on an async call because this interface method is synchronous; the browser
             // cannot block, so there the caller's factory is used.
-            var url = OperatingSystem.IsBrowser() ? null : httpClient;
-            if (url != null && font.FontFamily == "BebasNeue")
+            var client = OperatingSystem.IsBrowser() ? null : httpClient;
+            if (client != null && font.FontFamily == "BebasNeue")
             {
                 using var stream =
-                    url.GetStreamAsync(
-                            $"{url.BaseAddress}fonts/BebasNeue/BebasNeue-Regular.ttf")
+                    client.GetStreamAsync(
+                            $"{client.BaseAddress}fonts/BebasNeue/BebasNeue-Regular.ttf")
                         .ConfigureAwait(false).GetAwaiter().GetResult();
                 typeFace = SKTypeface.FromStream(stream);
             }
-            else if (url != null && font.FontFamily == "SourceSans")
+            else if (client != null && font.FontFamily == "SourceSans")
             {
-                using var s = url
+                using var s = client
                     .GetStreamAsync(
-                        $"{url.BaseAddress}fonts/SourceSans/SourceSans3-VariableFont_wght.ttf")
+                        $"{client.BaseAddress}fonts/SourceSans/SourceSans3-VariableFont_wght.ttf")
                     .ConfigureAwait(false).GetAwaiter().GetResult();
                 typeFace = SKTypeface.FromStream(s);
             }

@@ -70,8 +70,8 @@ namespace Pelravel.Web.Morema.Client.Components.Menu
         protected override async Task OnInitializedAsync()
         {
             // Assumes the component sits under a cascading authentication state.
-            var authSTate = await AuthenticationState!;
-            AuthenticatedUser = authSTate.User;
+            var authState = await AuthenticationState!;
+            AuthenticatedUser = authState.User;
 
             User = AuthenticatedUser.ToUserInfo();
 

@@ -58,7 +58,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
                 if (pair.Value is null)
                     continue;
 
-                var value = GetType(pair.Value);
+                var value = ParseValue(pair.Value);
 
                 switch (pair.Key)
                 {
@@ -217,7 +217,7 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
     /// an empty string. Only values that match none of these are inspected further or returned as
     /// text.
     /// </summary>
-    private static object GetType(object? value)
+    private static object ParseValue(object? value)
     {
         if (value == null)
             return string.Empty;

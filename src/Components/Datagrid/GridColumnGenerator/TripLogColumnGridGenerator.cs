@@ -213,9 +213,9 @@ public class TripLogColumnGridGenerator : IDataGridColumnGenerator
     /// Nullable and non-nullable forms map to the same cell component; any type not listed,
     /// including strings, falls back to TextColumn.
     /// </summary>
-    private static Type GetComponentType(PropertyInfo propertyName)
+    private static Type GetComponentType(PropertyInfo property)
     {
-        var type = propertyName.PropertyType;
+        var type = property.PropertyType;
 
         return type switch
         {

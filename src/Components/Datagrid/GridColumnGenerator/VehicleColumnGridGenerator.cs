@@ -165,12 +165,12 @@ public class VehicleColumnGridGenerator : IDataGridColumnGenerator
     /// <summary>
     /// Anything without a dedicated renderer, including a null DataType, falls back to TextColumn.
     /// </summary>
-    private static Type GetComponentType(ResourceFieldModel propertyName)
+    private static Type GetComponentType(ResourceFieldModel fieldModel)
     {
         Type columnType;
-        if (propertyName.DataType is not null)
+        if (fieldModel.DataType is not null)
         {
-            switch (propertyName.DataType)
+            switch (fieldModel.DataType)
             {
                 case ResourceFieldDataType.Int:
                     columnType = typeof(IntColumn<object>);
