@@ -3,7 +3,7 @@ using static Microsoft.Playwright.Assertions;
 
 namespace Morema.E2E;
 
-/// <summary>The map page: pins and their refresh, the resource panel, base layers, municipality filters and zoom (job 3).</summary>
+/// <summary>The map page: pins and their refresh, the resource panel, base layers, municipality filters and zoom.</summary>
 [Collection("app")]
 public class MapTests(App app)
 {

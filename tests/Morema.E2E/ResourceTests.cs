@@ -5,7 +5,7 @@ using static Microsoft.Playwright.Assertions;
 
 namespace Morema.E2E;
 
-/// <summary>The resource grid, a resource's page and the booking calendar (jobs 4, 5, 11).</summary>
+/// <summary>The resource grid, a resource's page and the booking calendar.</summary>
 [Collection("app")]
 public class ResourceTests(App app)
 {

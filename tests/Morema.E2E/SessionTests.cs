@@ -4,7 +4,7 @@ using static Microsoft.Playwright.Assertions;
 
 namespace Morema.E2E;
 
-/// <summary>Sign-in, start, culture, menu and telemetry (jobs 1, 2, 12, 13, 14).</summary>
+/// <summary>Sign-in, start, culture, menu and telemetry.</summary>
 [Collection("app")]
 public class SessionTests(App app)
 {

@@ -4,7 +4,7 @@ using static Microsoft.Playwright.Assertions;
 
 namespace Morema.E2E;
 
-/// <summary>The dialogs of a trip in the Tesla's trip log, and the trip export page (jobs 6-10).</summary>
+/// <summary>The dialogs of a trip in the Tesla's trip log, and the trip export page.</summary>
 [Collection("app")]
 public class TripTests(App app)
 {
