@@ -115,7 +115,9 @@ public class TripTests(App app)
         await Expect(Dialog.Locator("svg path")).Not.ToHaveCountAsync(0);
         await app.WaitForLog(mark, "window.print");
         await Page.Keyboard.PressAsync("Escape");
-        await Page.WaitForURLAsync($"**/resources/{Tesla}");
+        // Polls the address: waiting for the back navigation's load event can miss it.
+        await Expect(Page).ToHaveURLAsync($"{App.Origin}/resources/{Tesla}");
+        await Page.Locator(App.Initials).WaitForAsync();
         Assert.Single(app.Console.Skip(mark), l => l.Contains("window.print"));
         Assert.Empty(app.ErrorsSince(_mark));
     }
