@@ -213,15 +213,11 @@ public class TripLogQueryDataAdaptor([FromKeyedServices("morema-api")] HttpClien
 
     /// <summary>
     /// Normalises a raw JSON field value by trying Guid, then double, then DateTime. The order
-    /// decides the type: "12.5" also reads as a date, so numbers are tried first. null becomes
-    /// an empty string. Only values that match none of these are inspected further or returned as
-    /// text.
+    /// decides the type: "12.5" also reads as a date, so numbers are tried first. Only values that
+    /// match none of these are inspected further or returned as text. The caller skips null values.
     /// </summary>
-    private static object ParseValue(object? value)
+    private static object ParseValue(object value)
     {
-        if (value == null)
-            return string.Empty;
-
         if (Guid.TryParse(value.ToString(), out var guidResult))
             return guidResult;
 
